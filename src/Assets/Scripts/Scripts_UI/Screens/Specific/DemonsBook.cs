@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DemonsBook : BaseScreen
+{	
+	protected override void Launch()
+	{
+		base.Launch();
+	}
+}

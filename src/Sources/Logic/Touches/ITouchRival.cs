@@ -1,0 +1,4 @@
+public interface ITouchRival
+{
+    void TouchDone();
+}
