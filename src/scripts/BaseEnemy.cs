@@ -440,7 +440,7 @@ public class BaseEnemy
 		}
 	}
 	
-	protected void AddInnerSpawn(float timeout, eEnemyID enemyId, int spawnDetail)
+	protected void AddInnerSpawn(float timeout, eEnemyID enemyId, int spawnDetail = 0)
 	{
 		InnerSpawn inSpawn = new InnerSpawn(GetInnerSpawnBone(), enemyId, timeout, spawnDetail);
 		inSpawn.next = innerSpawn;
@@ -633,7 +633,7 @@ public class BaseEnemy
 		}
 		model.transform.parent = refinst.movement.transform;
 		EnemyTemplateParam.BaseTemplate et = refinst.GetTemplate();
-		if (et!=null && (et.flags & EnemyTemplateParam.BaseTemplate.eFlags.unitType) != 0) {
+		if (et!=null && (et.flags & (int)EnemyTemplateParam.eTemplateFlags.transparentModel) != 0) {
 			GameUtils.SetLayer(model.gameObject, EnemesManager.instance.defTransparentLayer);
 		} else {
 			model.layer = EnemesManager.instance.defEnemyLayer;
@@ -819,7 +819,7 @@ public class BaseEnemy
 	
 	protected virtual void CreateDeathFxModel()
 	{
-		if (killType != GameStats.eKillType.fatality || (GetTemplate().flags & EnemyTemplateParam.BaseTemplate.eFlags.bigBoss) == 0)
+		if (killType != GameStats.eKillType.fatality || (GetTemplate().flags & (int)EnemyTemplateParam.eTemplateFlags.hideBoneByFatality) == 0)
 		{
 			myFxSystem.SetModel(EnemesManager.instance.enemes[idxDescr].geometry.boneFxAnim);
 			myFxSystem.SetModelAlphaBlending();
@@ -1287,7 +1287,7 @@ public class BaseEnemy
 			if (drawHitEffect) {
 				hitEffectTimeout = EffectManager.instance.enemyHitCooldown;
 				prevHitPos = hitPoint;
-				EffectManager.eEffectId eff = hits.lastHitIsTap ? EffectManager.eEffectId.hitTap : EffectManager.eEffectId.hit;
+				EffectManager.eEffectId eff = hits.lastHitIsTap ? EffectManager.eEffectId.hitTap : EffectManager.eEffectId.hitSmall;
 				if (PlayerController.instance.HitPower > 1.0f) eff = EffectManager.eEffectId.hitCrit;
 				
 				if(PlayerController.instance.slicePower.SliceIsPower)

@@ -116,7 +116,7 @@ public class EnemyAnimation
 			}
 		}
 	//-------------------------------------------------------     
-	public void AddAnimChain(string aniName, float timeout)
+	public void AddAnimChain(string aniName, float timeout = -1)
 		{
 		AnimationChain root = rootAnimChain;
 		if (root != null)
@@ -151,7 +151,7 @@ public class EnemyAnimation
 		return aniState.length;
 		}
 	//-------------------------------------------------------
-	public void ConfigNextAnimation(eConfigFlag flag, float param)
+	public void ConfigNextAnimation(eConfigFlag flag, float param = 0.0f)
 		{
 		switch (flag)
 			{

@@ -13,6 +13,7 @@ public class InsideModel
 		attack,
 		death,
 		pain,
+		born,
 		}
 #endregion
 

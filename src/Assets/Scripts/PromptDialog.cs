@@ -200,7 +200,7 @@ public class PromptDialog : BaseScreen {
 		base.Launch();
 	}	
 	
-	public static int Launch(string title, string msg, EMode mode, float timeout, IBaseEvent eventer, EFinishing finishCondition)
+	public static int Launch(string title, string msg, EMode mode, float timeout, IBaseEvent eventer, EFinishing finishCondition = EFinishing.none)
 	{
 		if(instance == null)
 			return -1;

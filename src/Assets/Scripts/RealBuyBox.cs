@@ -137,7 +137,7 @@ public class RealBuyBox : BaseScreen {
 			statusLine.SetActiveRecursively(false);
 	}
 	
-	public static void ShowBox(BaseEvent refEventer)
+	public static void ShowBox(BaseEvent refEventer = null)
 	{
 		if(!GameStats.IsFullVersion)
 			return;

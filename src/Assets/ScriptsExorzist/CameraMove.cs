@@ -73,7 +73,7 @@ public class CameraMoveControl : MonoBehaviour
 		return Quaternion.identity;
 	}
 
-	public void SetCamRotation(float camRotateSpeed, bool doEnemyRotate)
+	public void SetCamRotation(float camRotateSpeed, bool doEnemyRotate = true)
 	{
 		if(rotateModificator != null) {
 			rotateModificator.ChangeRotation(camRotateSpeed, doEnemyRotate);
@@ -123,7 +123,7 @@ public class CameraMoveControl : MonoBehaviour
 		transform.position = modifiers.Position;
 	}
 
-	public void StartTrackMoving(bool changeViewpoint)
+	public void StartTrackMoving(bool changeViewpoint = true)
 	{
 		if(eState != eCamMovingState.stay) {
 			Debug.LogWarning(Time.time + ": Start camera moving till camera state is " + _singleton.eState);
@@ -147,7 +147,7 @@ public class CameraMoveControl : MonoBehaviour
 		}
 	}
 
-	public void ChangeToViewpoint(CamViewpoint toViewpoint, bool changeViewpoint, float speedMul)
+	public void ChangeToViewpoint(CamViewpoint toViewpoint, bool changeViewpoint = true, float speedMul = 1f)
 	{
 		rotateModificator.ForceStop();
 		//== determine move track

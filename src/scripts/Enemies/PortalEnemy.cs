@@ -92,7 +92,7 @@ public class PortalEnemy : BaseEnemy
 				if (spawnLeftQuantity > 0)
 				{
 					spawnLeftQuantity--;
-					EnemesManager.instance.SpawnMonster(template.spawns[spawnIndex], GetInnerSpawnBone().TransformPoint(template.spawnOffset));
+					EnemesManager.instance.SpawnMonster(template.spawns[spawnIndex], GetInnerSpawnBone().TransformPoint(template.spawnOffset), (BaseEnemy.SpecialParam[])null);
 				}
 				
 				stateConditions.timeout = spawnDelay;

@@ -43,7 +43,7 @@ public class RiderEnemy : BaseEnemy
 					{
 						riderInside.makeAttack	= false;
 
-						EnemesManager.instance.SpawnMonster(eEnemyID.skull, projectile.transform.position);
+						EnemesManager.instance.SpawnMonster(eEnemyID.skull, projectile.transform.position, (BaseEnemy.SpecialParam[])null);
 						
 						if (EnemesManager.instance.enemyRoot.DescriberIndex == 4)
 						{
@@ -78,7 +78,7 @@ public class RiderEnemy : BaseEnemy
 	private void	CreateProjectile()
 	{
 		projectile	= Rocket.CreateInstance(template.projectileModel);
-		projectile.SetTie(GameUtils.FindBoneWithName(riderInside.Ani.transform, template.bornBone));
+		projectile.SetTie(GameUtils.FindBoneWithName(riderInside.Ani.transform, template.bornBone), Vector3.zero);
 		projectile.SetState(Rocket.EState.tied);
 	}
 		

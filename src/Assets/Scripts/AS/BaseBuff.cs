@@ -92,7 +92,7 @@ public class BaseBuff : ListEntity
 			return false;
 		
 		// dont check enemy who already have buff id
-		if(IsHaveBuff(buffId, e.rootBuff))
+		if(IsHaveBuff(buffId, (BaseBuff)e.rootBuff))
 			return false;
 		
 		switch(e.GetTemplate().spawnType)

@@ -136,7 +136,7 @@ public class BaseScreen : BaseEvent
 		}
 	}
 	
-	public void ActivateScreen(bool isActive)
+	public void ActivateScreen(bool isActive = true)
 	{
 		if (isActive) {
 			if (InterfaceManager.instance.curActiveScreen != this) {

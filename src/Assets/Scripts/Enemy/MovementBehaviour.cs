@@ -467,7 +467,7 @@ public class MovementBehaviour : MonoBehaviour
 
 	/** Перейти к проигрыванию трека без будущего смещения, если необходимо.
 	*/
-	public void StartTrack(string name)
+	public void StartTrack(string name = null)
 	{
 		if (name != null)
 			trackName = name;

@@ -171,7 +171,7 @@ public class BaseItem : MonoBehaviour {
 
 	/** Проиграть анимацию предмета или остановить в начале
 	*/
-	public void StartAnimation(string aniName, bool startPlay)
+	public void StartAnimation(string aniName, bool startPlay = false)
 	{
 		if (refItemAni == null)
 			return;

@@ -26,7 +26,7 @@ public class StoreItem : ExpandedSquare
 	// buy effect
 	public EffectManager.FxDescribe buySlotFx;
 
-	public override void Execute (eBaseEventType etype, string param)
+	public override void Execute (eBaseEventType etype, string param = null)
 	{
 		base.Execute (etype, param);
 		

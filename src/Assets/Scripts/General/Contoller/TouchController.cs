@@ -852,7 +852,7 @@ public class TouchController : MonoBehaviour
         return this.camera.ScreenToWorldPoint(tPt);
     }
 
-    public void StartDrawSymbol(float timeout, string requaredSymbol)
+    public void StartDrawSymbol(float timeout, string requaredSymbol = null)
     {
         symbolIsDrawing = false;
         SetState(eState.drawSymbol);

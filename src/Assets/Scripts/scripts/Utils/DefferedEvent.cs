@@ -13,7 +13,7 @@ public class DefferedEvent {
 	float timeout;
 	float fValue;
 	
-	public DefferedEvent( float delay, eType eventType, float fParam) {
+	public DefferedEvent( float delay, eType eventType, float fParam = 0) {
 		type = eventType;
 		timeout = delay;
 		fValue = fParam;

@@ -13,7 +13,7 @@ public class TimeCountdownValue {
 		ForceNextRequestSucessfull();
 	}
 		
-	public TimeCountdownValue( float timeoutVal, bool autoToNextTime) {
+	public TimeCountdownValue( float timeoutVal, bool autoToNextTime = true) {
 		timeout = timeoutVal;
 		autoNextTime = autoToNextTime;
 		ForceNextRequestSucessfull();

@@ -92,7 +92,7 @@ public class MenuManager : BaseEvent {
         }
         
         if (PromptDialog.instance.rootDialog == null && !RealBuyBox.instance.gameObject.active) {
-            if (PluginDeviceKey.GetDeviceKeyDown() == PluginDeviceKey.eDeviceKeyDown.back) {
+            if (PluginDeviceKey.GetDeviceKeyDown() == PluginDeviceKey.eDeviceKeyDown.kBack) {
                 switch (curMod) {
                 case EMenuMode.main:
                     // Подтверждение выхода  из программы

@@ -1,0 +1,7 @@
+// Part of the stand-in for the Unity engine: MeshRenderer, the renderer of a MeshFilter's mesh.
+namespace UnityEngine
+{
+	public class MeshRenderer : Renderer
+	{
+	}
+}
