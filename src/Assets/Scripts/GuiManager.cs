@@ -135,16 +135,6 @@ public class GuiManager : BaseScreen
 		ActivateManager(false);
 	}
 
-	protected override void PressBackButton()
-	{
-		MainEventProcessor.instance.Execute(eBaseEventType.pauseStart, null);
-	}
-
-	protected override void PressMenuButton()
-	{
-		MainEventProcessor.instance.Execute(eBaseEventType.pauseStart, null);
-	}
-
 	public void ChangeState(eState s)
 	{
 		if (s == eState.cast)

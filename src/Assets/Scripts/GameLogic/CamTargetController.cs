@@ -15,6 +15,12 @@ public class CamTargetController : MonoBehaviour
 
 	public void Launch()
 	{
+		if (camModificator != null && camModificator.IsStandOut)
+		{
+			// returned: the camera has dropped it
+			CameraMoveControl.instance.modifiers.Delete(camModificator);
+			camModificator = null;
+		}
 		if (camModificator == null)
 		{
 			camModificator = new ToPosModifier(moveToPos, moveToDir, moveTime);

@@ -86,12 +86,12 @@ public class PopupPanel
 			showRate = moveDir;
 		}
 
-		if (showRate >= 1.0f)
+		if (moveDir > 0.0f && showRate >= 1.0f)
 		{
 			showRate = 1.0f;
 			moveDir = 0.0f;
 		}
-		else if (showRate <= 0.0f)
+		else if (moveDir < 0.0f && showRate <= 0.0f)
 		{
 			showRate = 0.0f;
 			moveDir = 0.0f;
