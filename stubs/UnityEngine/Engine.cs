@@ -33,6 +33,9 @@ namespace UnityEngine
 
 		static partial void OnReset();
 
+		static bool inUpdatePass;
+		static readonly HashSet<Component> enabledInPass = new HashSet<Component>();
+
 		internal static IEnumerable<GameObject> AllObjects
 		{
 			get { return objects.ToArray(); }
@@ -69,11 +72,15 @@ namespace UnityEngine
 			Time.Advance();
 			RunStarts();
 			Component[] list = frameList;
+			// what is switched on during the pass gets its Update from the next frame on
+			enabledInPass.Clear();
+			inUpdatePass = true;
 			foreach (Component c in list)
 			{
-				if (c.started && IsRunning(c))
+				if (c.started && IsRunning(c) && !enabledInPass.Contains(c))
 					Send(c, Msg.Update);
 			}
+			inUpdatePass = false;
 			foreach (Component c in list)
 			{
 				if (IsRunning(c))
@@ -81,7 +88,7 @@ namespace UnityEngine
 			}
 			foreach (Component c in list)
 			{
-				if (c.started && IsRunning(c))
+				if (c.started && IsRunning(c) && !enabledInPass.Contains(c))
 					Send(c, Msg.LateUpdate);
 			}
 			ApplyDestroys();
@@ -232,6 +239,8 @@ namespace UnityEngine
 			if (!c.isOn && c.IsEnabledFlag() && c.go.activeSelf && !c.destroyed)
 			{
 				c.isOn = true;
+				if (inUpdatePass)
+					enabledInPass.Add(c);
 				Call(c, Msg.EngineEnable);
 				Send(c, Msg.OnEnable);
 			}

@@ -2,6 +2,7 @@
 // brings the static fields of the game's assemblies (those that use UnityEngine) back to their first values.
 using System;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -28,9 +29,19 @@ namespace UnityEngine
 						f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 					}
 					if (t.TypeInitializer != null)
-						t.TypeInitializer.Invoke(null, null);
+						RunInitializer(t.TypeInitializer);
 				}
 			}
+		}
+
+		// reflection does not run a type initializer twice: call it as code would
+		static void RunInitializer(ConstructorInfo cctor)
+		{
+			DynamicMethod m = new DynamicMethod("reload", null, Type.EmptyTypes, cctor.DeclaringType.Module, true);
+			ILGenerator il = m.GetILGenerator();
+			il.Emit(OpCodes.Call, cctor);
+			il.Emit(OpCodes.Ret);
+			((Action)m.CreateDelegate(typeof(Action)))();
 		}
 
 		static bool UsesEngine(Assembly asm, string self)

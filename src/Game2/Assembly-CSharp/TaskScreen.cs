@@ -140,7 +140,7 @@ public class TaskScreen : BaseScreen
             }
         }
 
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < panels.Length; ++i)
         {
             panels[i].Start();
             if ((i>=1) && (i<=3) && panels[i].panel != null && panels[i].panel.root != null)

@@ -191,6 +191,8 @@ public class UpgradeService : MonoBehaviour {
         string saveData = null;
         switch (listId) {
             case ProfileData.eDataId.storeList1: saveData = ListForRange(0, 20); break;
+            case ProfileData.eDataId.storeList2: saveData = ListForRange(20, 40); break;
+            case ProfileData.eDataId.storeList3: saveData = ListForRange(40, 60); break;
         }
         if (saveData == null)
         {

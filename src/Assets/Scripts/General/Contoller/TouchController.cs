@@ -346,7 +346,7 @@ public class TouchController : MonoBehaviour
                     forceExit = true;
             }
         }
-        else
+        else if(!symbolIsDrawing && magicCastId != MagicManager.eSpell.none)
         {
             forceExit = true;
             forceIdentify = true;
