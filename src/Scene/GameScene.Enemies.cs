@@ -5,7 +5,8 @@ using UnityEngine;
 // capsule touch collider, templates[0] (EnemyTemplateParam) and its wave data.
 // Clips are "name length" pairs; none loops: the demons' own states repeat them, and waits end with them.
 // Butterfly, skull and runner are born inside others (necrophage, cyclop and rider, portal): no wave of their own;
-// nesferatu comes as the boss of a wave (WaveGenerator.bossData).
+// nesferatu comes as the boss of a wave (WaveGenerator.bossData). Spawn types follow the flags of the spawn points
+// (GameScene.Play.cs): the common demons on any, the others on the points named for them.
 public static partial class GameScene
 {
 	static partial void BuildEnemies(EnemesManager manager)
@@ -17,6 +18,7 @@ public static partial class GameScene
 
 		EnemyTemplateParam.BatTemplate bat = new EnemyTemplateParam.BatTemplate();
 		bat.hp = 1;
+		bat.spawnType = TrackService.eSpawnType.near;
 		bat.attackSpeed = 400;
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.bat, capsule, 80,
 			DemonModel("bat", 80, "born 1, walk 1, alarm 0.5, attack 1, pain 0.5, kickout 1, death 0.5"), 1, 2);
@@ -50,9 +52,11 @@ public static partial class GameScene
 			DemonModel("skull", 60, "born 1, attack 1, death 0.5"), 0, 0);
 		p.templates.skullTemplate = new EnemyTemplateParam.SkullTemplate[] { skull };
 
+		EnemyTemplateParam.CyclopTemplate cyclop = new EnemyTemplateParam.CyclopTemplate();
+		cyclop.spawnType = TrackService.eSpawnType.earthR;
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.cyclop, capsule, 250,
 			DemonModel("cyclop", 250, "alarm 1, attack 1.5, hide 1, pain 0.5, death 1", "Hips/Born"), 3, 1);
-		p.templates.cyclopTemplate = new EnemyTemplateParam.CyclopTemplate[] { new EnemyTemplateParam.CyclopTemplate() };
+		p.templates.cyclopTemplate = new EnemyTemplateParam.CyclopTemplate[] { cyclop };
 
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.nesferatu, capsule, 250,
 			DemonModel("nesferatu", 250, "born 2.5, shield_walk 2, walk 2, block 1, walk_block 2, unblock 1, alarm 2, attack 1,"
@@ -68,6 +72,7 @@ public static partial class GameScene
 		p.templates.pinheadTemplate = new EnemyTemplateParam.PinheadTemplate[] { pinhead };
 
 		EnemyTemplateParam.WitchTemplate witch = new EnemyTemplateParam.WitchTemplate();
+		witch.spawnType = TrackService.eSpawnType.witch;
 		witch.hideFx = new EffectManager.FxDescribe();
 		witch.hitFx = new EffectManager.FxDescribe();
 		witch.ghostMaterial = DemonMaterial("witchGhost");
@@ -77,6 +82,7 @@ public static partial class GameScene
 		p.templates.witchTemplate = new EnemyTemplateParam.WitchTemplate[] { witch };
 
 		EnemyTemplateParam.GrendelTemplate grendel = new EnemyTemplateParam.GrendelTemplate();
+		grendel.spawnType = TrackService.eSpawnType.earthK;
 		grendel.startModel = DemonModel("grendelStart", 220, "stand 4").GetComponent<Animation>();
 		grendel.startMat = DemonMaterial("grendelStart");
 		grendel.realMat = DemonMaterial("grendel");
@@ -87,6 +93,7 @@ public static partial class GameScene
 		p.templates.grendelTemplate = new EnemyTemplateParam.GrendelTemplate[] { grendel };
 
 		EnemyTemplateParam.RiderTemplate rider = new EnemyTemplateParam.RiderTemplate();
+		rider.spawnType = TrackService.eSpawnType.earthB;
 		rider.bornTrack = MakeClip("riderBorn", 1);
 		rider.cyclopModel = DemonModel("riderCyclop", 120, "idle 1, attack 1.5, pain 0.5, death 1", rider.bornBone);
 		rider.projectileModel = DemonModel("riderSkull", 40, "idle 1");
@@ -96,6 +103,7 @@ public static partial class GameScene
 		p.templates.riderTemplate = new EnemyTemplateParam.RiderTemplate[] { rider };
 
 		EnemyTemplateParam.PortalTemplate portal = new EnemyTemplateParam.PortalTemplate();
+		portal.spawnType = TrackService.eSpawnType.portal;
 		portal.portalFx = new EffectManager.FxDescribe();
 		portal.spawnFx = new EffectManager.FxDescribe();
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.portal, capsule, 250, DemonModel("portal", 250, ""), 5, 1);
@@ -108,18 +116,21 @@ public static partial class GameScene
 			DemonModel("runner", 150, "walk 1, run 1, death 0.5"), 0, 0);
 		p.templates.runnerTemplate = new EnemyTemplateParam.RunnerTemplate[] { runner };
 
+		EnemyTemplateParam.NecrophageTemplate necrofather = NecrophageTemplate();
+		necrofather.spawnType = TrackService.eSpawnType.earthB;
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.necrofather, capsule, 260,
 			DemonModel("necrofather", 260, NecrophageClips(), "Hips/Born"), 6, 1);
-		p.templates.necrophageTemplate = new EnemyTemplateParam.NecrophageTemplate[] { NecrophageTemplate() };
+		p.templates.necrophageTemplate = new EnemyTemplateParam.NecrophageTemplate[] { necrofather };
 
 		EnemyTemplateParam.PigTemplate pigking = new EnemyTemplateParam.PigTemplate();
+		pigking.spawnType = TrackService.eSpawnType.earthB;
 		pigking.comingSpeed = 200;
 		pigking.flags = (int)EnemyTemplateParam.eTemplateFlags.fatalitymarker;
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.pigking, capsule, 220, DemonModel("pigking", 220, PigClips()), 6, 1);
 		p.templates.pigTemplate = new EnemyTemplateParam.PigTemplate[] { pigking };
 
 		Engine.MarkPrefab(folder);
-		folder.active = true;
+		folder.SetActiveRecursively(true);
 		manager.enemes = enemes;
 	}
 
@@ -135,9 +146,12 @@ public static partial class GameScene
 			+ " painStr1 0.5, painStr2 0.5, painSit 0.5, kickout 0.8, shortdeath 1, death 1";
 	}
 
+	// its walk (TakeMoveFromAni) moves it only by the clip's root motion, which blank clips have not:
+	// it attacks from where it stands, the farthest spawn point (2400) included
 	static EnemyTemplateParam.NecrophageTemplate NecrophageTemplate()
 	{
 		EnemyTemplateParam.NecrophageTemplate t = new EnemyTemplateParam.NecrophageTemplate();
+		t.explodeDistance = 2500;
 		t.dustFx = new EffectManager.FxDescribe();
 		t.dustKickFx = new EffectManager.FxDescribe();
 		t.deathBurnFx = new EffectManager.FxDescribe();
@@ -148,12 +162,13 @@ public static partial class GameScene
 	static EnemyTemplateParam.NesferatuTemplate NesferatuTemplate()
 	{
 		EnemyTemplateParam.NesferatuTemplate t = new EnemyTemplateParam.NesferatuTemplate();
+		t.spawnType = TrackService.eSpawnType.boss;
 		t.comingSpeed = 200;
 		t.transparentMat = DemonMaterial("nesferatuGhost");
 		t.untransparentMat = DemonMaterial("nesferatu");
 		t.parryFx = new EffectManager.FxDescribe();
 		EnemyTemplateParam.NesferatuTemplate.AttackPoint point = new EnemyTemplateParam.NesferatuTemplate.AttackPoint();
-		point.pos = new Vector3(0, -100, 500);
+		point.pos = new Vector3(0, 0, 600);
 		EnemyTemplateParam.NesferatuTemplate.AttackPoint.AttackDescr attack = new EnemyTemplateParam.NesferatuTemplate.AttackPoint.AttackDescr();
 		attack.aniIndex = 1;
 		attack.attackDirection = Vector2.right;
@@ -229,7 +244,7 @@ public static partial class GameScene
 	static GameObject DemonPrefab(GameObject root)
 	{
 		Engine.MarkPrefab(root);
-		root.active = true;
+		root.SetActiveRecursively(true);
 		return root;
 	}
 

@@ -14,7 +14,6 @@ public static partial class GameScene
 	static partial void BuildMagic()
 	{
 		magicManager = gameRoot.transform.Find("MagicManager").GetComponent<MagicManager>();
-		Add<CameraShaker>("CameraShaker");
 		BuildSymbols();
 		BuildSpells();
 		BuildMagicLine();

@@ -11,12 +11,12 @@ public static partial class GameScene
 	internal static PauseScreen pauseScreen;
 	internal static WarningScreen woundScreen;
 	internal static DarkenScreen darkenScreen;
-	static WaveGenerator waveGenerator;
-	static EnemesManager enemesManager;
-	static BonusManager bonusManager;
-	static MessageSystem messageSystem;
-	static PlayerController player;
-	static TouchController touchController;
+	static WaveGenerator playWaveGenerator;
+	static EnemesManager playEnemes;
+	static BonusManager playBonusManager;
+	static MessageSystem playMessageSystem;
+	static PlayerController playPlayer;
+	static TouchController playTouch;
 
 	static partial void BuildEnemies(EnemesManager manager);
 
@@ -36,12 +36,12 @@ public static partial class GameScene
 
 	static partial void BuildPlay()
 	{
-		waveGenerator = PlayManager<WaveGenerator>("WaveGenerator");
-		enemesManager = PlayManager<EnemesManager>("EnemesManager");
-		bonusManager = PlayManager<BonusManager>("BonusManager");
-		messageSystem = PlayManager<MessageSystem>("MessageSystem");
-		player = PlayManager<PlayerController>("Player");
-		touchController = mainCamera.GetComponent<TouchController>();
+		playWaveGenerator = PlayManager<WaveGenerator>("WaveGenerator");
+		playEnemes = PlayManager<EnemesManager>("EnemesManager");
+		playBonusManager = PlayManager<BonusManager>("BonusManager");
+		playMessageSystem = PlayManager<MessageSystem>("MessageSystem");
+		playPlayer = PlayManager<PlayerController>("Player");
+		playTouch = mainCamera.GetComponent<TouchController>();
 		PlaySpawns();
 		PlayWaves();
 		PlayEnemes();
@@ -91,25 +91,25 @@ public static partial class GameScene
 		GameObject spawnerObj = MakeObject("EnemySpawner", null, Vector3.zero);
 		LEnemySpawner spawner = spawnerObj.AddComponent<LEnemySpawner>();
 		spawner.pipes = new LEnemySpawner.DescrCommandPipes();
-		waveGenerator.spawnPrefab = PlayPrefab(spawnerObj).GetComponent<LEnemySpawner>();
-		waveGenerator.spawnData = new WaveGenerator.SpawnData();
-		waveGenerator.spawnData.spawnDelay.zeroVal = new RangeValue(1.0f, 2.0f);
-		waveGenerator.bossData = new WaveGenerator.BossInWave();
-		waveGenerator.bossData.bossChance = 10.0f;
-		waveGenerator.limitDemon = new WaveGenerator.LimitDemon[] { new WaveGenerator.LimitDemon() };
-		waveGenerator.disableSpawnList = new WaveGenerator.SpawnDisabling[0];
+		playWaveGenerator.spawnPrefab = PlayPrefab(spawnerObj).GetComponent<LEnemySpawner>();
+		playWaveGenerator.spawnData = new WaveGenerator.SpawnData();
+		playWaveGenerator.spawnData.spawnDelay.zeroVal = new RangeValue(1.0f, 2.0f);
+		playWaveGenerator.bossData = new WaveGenerator.BossInWave();
+		playWaveGenerator.bossData.bossChance = 10.0f;
+		playWaveGenerator.limitDemon = new WaveGenerator.LimitDemon[] { new WaveGenerator.LimitDemon() };
+		playWaveGenerator.disableSpawnList = new WaveGenerator.SpawnDisabling[0];
 	}
 
 	// the demons, and the fatality marker that the main camera shows over a marked one
 	static void PlayEnemes()
 	{
-		enemesManager.common = new EnemesManager.CommonParams();
-		enemesManager.fatalMarker = new EnemesManager.FatalityMarkerParams();
-		enemesManager.fatalMarker.camera = mainCamera;
+		playEnemes.common = new EnemesManager.CommonParams();
+		playEnemes.fatalMarker = new EnemesManager.FatalityMarkerParams();
+		playEnemes.fatalMarker.camera = mainCamera;
 		GameObject marker = MakeObject("FatalityMarker", null, Vector3.zero, 0);
 		MakeRenderer(marker, 96, 96);
-		enemesManager.fatalMarker.markerRender = marker;
-		BuildEnemies(enemesManager);
+		playEnemes.fatalMarker.markerRender = marker;
+		BuildEnemies(playEnemes);
 	}
 
 	// pause (top left), power-up and cast (bottom corners), the boss bar (top), the floating scores
@@ -140,11 +140,11 @@ public static partial class GameScene
 	// the drops: each a blank, a sphere to tap and the event that takes it
 	static void PlayBonuses()
 	{
-		bonusManager.lifeBonusModel = PlayBonus("bonusLife", BaseBonus.eBonus.life);
-		bonusManager.moneyBonusModel = PlayBonus("bonusMoney", BaseBonus.eBonus.money);
-		bonusManager.clasterBonusModel = PlayBonus("bonusClaster", BaseBonus.eBonus.claster);
-		bonusManager.magicBonusModel = PlayBonus("bonusMagic", BaseBonus.eBonus.magic);
-		bonusManager.drops = new BonusManager.DropParams();
+		playBonusManager.lifeBonusModel = PlayBonus("bonusLife", BaseBonus.eBonus.life);
+		playBonusManager.moneyBonusModel = PlayBonus("bonusMoney", BaseBonus.eBonus.money);
+		playBonusManager.clasterBonusModel = PlayBonus("bonusClaster", BaseBonus.eBonus.claster);
+		playBonusManager.magicBonusModel = PlayBonus("bonusMagic", BaseBonus.eBonus.magic);
+		playBonusManager.drops.gemsByMultikillSound = new SoundSystem.SoundDescr();
 	}
 
 	static GameObject PlayBonus(string name, BaseBonus.eBonus type)
@@ -268,15 +268,15 @@ public static partial class GameScene
 		MessageSystem.ComboMessage multiKill = new MessageSystem.ComboMessage();
 		multiKill.killCount = 2;
 		multiKill.text = "Multi kill!";
-		messageSystem.comboList = new MessageSystem.ComboMessage[] { multiKill };
-		messageSystem.msgImage = PlayMessage("msgImage", Vector3.zero);
-		messageSystem.msgBigImage = PlayMessage("msgBigImage", new Vector3(512, 384, 0));
+		playMessageSystem.comboList = new MessageSystem.ComboMessage[] { multiKill };
+		playMessageSystem.msgImage = PlayMessage("msgImage", Vector3.zero);
+		playMessageSystem.msgBigImage = PlayMessage("msgBigImage", new Vector3(512, 384, 0));
 	}
 
 	// the text's offset from the message's place (a big message is placed at 0,0)
 	static MessageImage PlayMessage(string name, Vector3 textOffset)
 	{
-		GameObject go = MakeObject(name, messageSystem.transform, Vector3.zero, guiLayer);
+		GameObject go = MakeObject(name, playMessageSystem.transform, Vector3.zero, guiLayer);
 		MessageImage msg = go.AddComponent<MessageImage>();
 		msg.refCamera = guiCamera;
 		msg.refText = MakeText("text", go.transform, textOffset, 300, 60, "");
@@ -290,18 +290,18 @@ public static partial class GameScene
 		woundScreen = wound.AddComponent<WarningScreen>();
 		woundScreen.refRenders = new Renderer[] { MakeRenderer(wound, 1024, 768) };
 		woundScreen.layouts = new LayoutTransform[0];
-		player.woundScreen = woundScreen;
+		playPlayer.woundScreen = woundScreen;
 
 		GameObject dark = MakeObject("DarkenScreen", interfaceRoot.transform, new Vector3(512, 384, 30));
 		darkenScreen = dark.AddComponent<DarkenScreen>();
 		darkenScreen.layouts = new LayoutTransform[0];
 		MakeRenderer(dark, 1024, 768);
-		touchController.darkScreen = darkenScreen;
-		touchController.tapFx = new EffectManager.FxDescribe();
+		playTouch.darkScreen = darkenScreen;
+		playTouch.tapFx = new EffectManager.FxDescribe();
 
 		GameObject superHit = MakeObject("superHitMarker", null, Vector3.zero, 0);
 		MakeRenderer(superHit, 60, 60);
-		player.superHitMarkerPrefab = PlayPrefab(superHit);
+		playPlayer.superHitMarkerPrefab = PlayPrefab(superHit);
 
 		GameObject root = MakeObject("PauseScreen", interfaceRoot.transform, new Vector3(340, 384, -4));
 		pauseScreen = root.AddComponent<PauseScreen>();

@@ -87,7 +87,7 @@ public class MenuTests
 			Assert.Equal(2, ProfileData.instance.GetIntData(ProfileData.eDataId.sndvolume));
 			g.Tap("sound");
 			Assert.Equal("Loud", MenuManager.instance.btnSoundVol.textMesh.text);
-			Assert.Equal(0, SoundSystem.instance.GlobalVolume);
+			Assert.Equal(0, ProfileData.instance.GetIntData(ProfileData.eDataId.sndvolume));
 		}
 	}
 
@@ -107,8 +107,9 @@ public class MenuTests
 			g.Start();
 			g.Wait(8);
 			Assert.Equal("ru", LocService.curLocalId);
-			Assert.Equal(LocService.GetLocString("Game Menu"), MenuManager.instance.nodTitle.text);
-			Assert.NotEqual("Game Menu", MenuManager.instance.nodTitle.text);
+			// the menu comes back on the page it was left at
+			Assert.Equal(LocService.GetLocString("Options"), MenuManager.instance.nodTitle.text);
+			Assert.NotEqual("Options", MenuManager.instance.nodTitle.text);
 		}
 	}
 

@@ -52,6 +52,7 @@ public class EffectAnimAlphaBlend : EffectEntity
         {
             timeEnd = timeMax;
         }
+        timeMin = timeStart;
         timeMul = 1f / (timeEnd - timeStart);
 
         Renderer[] rens = renderObj.GetComponentsInChildren<Renderer>();
