@@ -17,6 +17,7 @@ public static partial class GameScene
 		BuildSymbols();
 		BuildSpells();
 		BuildMagicLine();
+		// the icon of a spell that flies between a button and a witch or a dropped spell
 		interfaceManager.flyIcon.iconPrefab = MagicPrefab(MakeObject("FlyIcon", null, Vector3.zero, guiLayer), 1, 1);
 	}
 
@@ -31,7 +32,7 @@ public static partial class GameScene
 			MagicSymbol("triangle", SymbolBase.SymbolTemplate.eFlags.cicled_reversed, 0, 120, 240)
 		};
 
-		// the drawn symbols of a chain, in a row on the interface (their mesh is made when they are drawn)
+		// the drawn symbols of a chain, in a row on the interface: no symbol and no mesh until one is drawn
 		symbolBase.userSymbols = new SymbolObject[2];
 		for (int i = 0; i < symbolBase.userSymbols.Length; i++)
 		{

@@ -85,7 +85,7 @@ public static partial class GameScene
 		}
 	}
 
-	// the spawner that each wave clones for a kind of demon; a spawn every 1-2 s; a boss now and then
+	// the spawner that each wave clones for a kind of demon; a spawn every 0.5-1 s; a boss now and then
 	static void PlayWaves()
 	{
 		GameObject spawnerObj = MakeObject("EnemySpawner", null, Vector3.zero);
@@ -93,7 +93,7 @@ public static partial class GameScene
 		spawner.pipes = new LEnemySpawner.DescrCommandPipes();
 		playWaveGenerator.spawnPrefab = PlayPrefab(spawnerObj).GetComponent<LEnemySpawner>();
 		playWaveGenerator.spawnData = new WaveGenerator.SpawnData();
-		playWaveGenerator.spawnData.spawnDelay.zeroVal = new RangeValue(1.0f, 2.0f);
+		playWaveGenerator.spawnData.spawnDelay.zeroVal = new RangeValue(0.5f, 1.0f);
 		playWaveGenerator.bossData = new WaveGenerator.BossInWave();
 		playWaveGenerator.bossData.bossChance = 10.0f;
 		playWaveGenerator.limitDemon = new WaveGenerator.LimitDemon[] { new WaveGenerator.LimitDemon() };

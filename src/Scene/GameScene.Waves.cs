@@ -6,6 +6,7 @@ using UnityEngine;
 //   bossIntro (from enemy level 2, after tutorSlice): message, then the boss with LNesferatuTutor and LCameraModifier
 //   tutorSlice (a new profile's first wave): setup, message, dialog scene, a pig, the tap tutorial when it comes
 //   tutorCharge (with the "ch" upgrade, from enemy level 2): a pig again and again until a charged slice kills it
+//   (level 2 comes after an ordinary wave of the session, which switches the charge on: LWaveBuilder.Generate)
 // bossIntro comes first: WaveGenerator.IsTutorWave counts every prefab but wavePrefabs[0] as a lesson.
 // Tutorials show a hint on the interface camera; those placed at a demon also show a hand before the main camera.
 public static partial class GameScene
@@ -36,22 +37,23 @@ public static partial class GameScene
 		};
 	}
 
-	// the text box at the bottom: it slides up with the text; its hint asks for a tap and hides once answered
+	// the text box above the HUD buttons: it slides up with the text; its hint asks for a tap and hides once answered
+	// (a HUD element: GameScene.Build links it to GuiManager)
 	static void WavesDialogGui()
 	{
 		GameObject root = MakeObject("DialogGui", interfaceRoot.transform, Vector3.zero);
-		Transform box = MakeObject("box", root.transform, new Vector3(512, 130, -3)).transform;
+		Transform box = MakeObject("box", root.transform, new Vector3(512, 230, -3)).transform;
 		MakeRenderer(MakeObject("back", box, new Vector3(0, 0, 0.5f)), 900, 180);
 		dialogGui = root.AddComponent<DialogGui>();
 		dialogGui.textRef = MakeText("text", box, new Vector3(0, 20, 0), 860, 100, "");
 		dialogGui.panel.root = box;
 		dialogGui.panel.hideOffset = new Vector3(0, -300, 0);
 
-		ScreenButton answer = MakeButton("answer", box, new Vector3(300, -60, 0), 220, 40, "DlgTapHint", mainEvents, eBaseEventType.dialogAnswer, "answer");
+		ScreenButton answer = MakeButton("answer", box, new Vector3(250, -60, 0), 220, 40, "DlgTapHint", mainEvents, eBaseEventType.dialogAnswer, "answer");
 		Localize(answer.textMesh);
 		answer.isMovedElement = true;
 		answer.gameObject.AddComponent<HelpAssist>();
-		LinkElements(guiManager, answer.gameObject);
+		// on as the scene is loaded: DialogGui hides the box at once
 		root.active = true;
 	}
 

@@ -70,6 +70,7 @@ public static partial class GameScene
 
 		// the task panel answers taps while the menu is up
 		LinkElements(startScreen, taskGui.gameObject);
+		LinkElements(guiManager, dialogGui.gameObject);
 	}
 
 	static void BuildCore()

@@ -40,8 +40,8 @@ public class PauseScreen : BaseScreen {
 
 		case "exit":
 			MainEventProcessor.instance.PostSession();			
-			MainEventProcessor.instance.Execute(eBaseEventType.startMainScreen, null);
 			ActivateScreen(false);
+			MainEventProcessor.instance.Execute(eBaseEventType.startMainScreen, null);
 			break;		
 		}
 	}
