@@ -15,6 +15,7 @@ public static partial class GameScene
 
 	static partial void BuildMeta()
 	{
+		// the results screen asks it to validate the build
 		Add<TestController>("TestController");
 		// the task strings are in strings.xml (LocService.localXml): the tasks' language package adds none
 		taskPackage.langPackage = taskPackage.gameObject.AddComponent<PackageLang>();
@@ -111,7 +112,7 @@ public static partial class GameScene
 
 			StampWithDelay stamp = new StampWithDelay();
 			stamp.delay = 1.0f + 0.4f * i;
-			stamp.stamp.refObj = MakeText("stamp" + (i + 1), root, new Vector3(640, y, -0.5f), 100, 60, "Done").gameObject;
+			stamp.stamp.refObj = Localize(MakeText("stamp" + (i + 1), root, new Vector3(640, y, -0.5f), 100, 60, "Done")).gameObject;
 			taskScreen.stamps[i] = stamp;
 		}
 		taskScreen.hidePopupDelays = new float[] { 0.0f, 0.0f, 0.1f, 0.2f };
@@ -126,9 +127,10 @@ public static partial class GameScene
 		taskScreen.noMoreTaskText = MakeText("text", noTasks, Vector3.zero, 600, 120, "");
 		taskScreen.noTasksPanels = new PopupWithDelay[] { Popup(noTasks, new Vector3(-800, 0, 0), 0.2f) };
 
-		MakeButton("next", root, new Vector3(880, 90, 0), 200, 70, "Next", taskScreen, eBaseEventType.buttonActivate, "next");
-		MakeButton("buyFullVer", root, new Vector3(880, 180, 0), 240, 60, "Full Version", taskScreen, eBaseEventType.buttonActivate, "buyFullVer")
-			.gameObject.AddComponent<CheckerFullVersion>().isEnableByFullVersion = false;
+		Localize(MakeButton("next", root, new Vector3(880, 90, 0), 200, 70, "Next", taskScreen, eBaseEventType.buttonActivate, "next").textMesh);
+		ScreenButton full = MakeButton("buyFullVer", root, new Vector3(880, 180, 0), 240, 60, "Full Version", taskScreen, eBaseEventType.buttonActivate, "buyFullVer");
+		full.gameObject.AddComponent<CheckerFullVersion>().isEnableByFullVersion = false;
+		Localize(full.textMesh);
 	}
 
 	// the results of the session (the score counts up), the record, and the ways on: play again, the menu, the store
@@ -149,16 +151,16 @@ public static partial class GameScene
 		completeScreen.textRecord = ResultLine(results, "Record", -110);
 		completeScreen.panels = new PopupWithDelay[] { Popup(results, new Vector3(0, -800, 0), 0.0f) };
 
-		completeScreen.objNewRecordFx = MakeText("newRecord", root, new Vector3(400, 230, -0.5f), 300, 50, "New record!").gameObject;
+		completeScreen.objNewRecordFx = Localize(MakeText("newRecord", root, new Vector3(400, 230, -0.5f), 300, 50, "New record!")).gameObject;
 
-		MakeButton("restart", root, new Vector3(200, 90, 0), 220, 70, "Play again", mainEvents, eBaseEventType.restartLevel, "restart");
-		MakeButton("menu", root, new Vector3(460, 90, 0), 220, 70, "Menu", mainEvents, eBaseEventType.startMainScreen, "menu");
-		MakeButton("store", root, new Vector3(720, 90, 0), 220, 70, "Store", mainEvents, eBaseEventType.enterToStore, "store");
+		Localize(MakeButton("restart", root, new Vector3(200, 90, 0), 220, 70, "Play again", mainEvents, eBaseEventType.restartLevel, "restart").textMesh);
+		Localize(MakeButton("menu", root, new Vector3(460, 90, 0), 220, 70, "Menu", mainEvents, eBaseEventType.startMainScreen, "menu").textMesh);
+		Localize(MakeButton("store", root, new Vector3(720, 90, 0), 220, 70, "Store", mainEvents, eBaseEventType.enterToStore, "store").textMesh);
 	}
 
 	static TextMesh ResultLine(Transform panel, string label, float y)
 	{
-		MakeText("lbl" + label, panel, new Vector3(-120, y, 0), 200, 50, label);
+		Localize(MakeText("lbl" + label, panel, new Vector3(-120, y, 0), 200, 50, label));
 		return MakeText(label.ToLower(), panel, new Vector3(120, y, 0), 200, 50, "0");
 	}
 
@@ -168,14 +170,14 @@ public static partial class GameScene
 		reviveScreen = MakeScreen<ReviveScreen>("ReviveScreen", Vector3.zero, false);
 		Transform root = reviveScreen.transform;
 
-		MakeText("title", root, new Vector3(512, 600, 0), 400, 60, "Revive?");
+		Localize(MakeText("title", root, new Vector3(512, 600, 0), 400, 60, "Revive?"));
 		reviveScreen.reviveCost = MakeText("cost", root, new Vector3(512, 470, 0), 200, 50, "");
 		reviveScreen.reviveEnableMat = NamedMaterial("reviveEnable");
 		reviveScreen.reviveDisableMat = NamedMaterial("reviveDisable");
 		reviveScreen.reviveProgress = MakeObject("progress", root, new Vector3(512, 380, 0)).AddComponent<GuiProgress>();
 		reviveScreen.reviveProgress.layers = new Transform[] { MakeRenderer(MakeObject("bar", reviveScreen.reviveProgress.transform, Vector3.zero), 400, 20).transform };
 		reviveScreen.buyButton = MakeButton("revive", root, new Vector3(512, 270, 0), 260, 70, "Revive", reviveScreen, eBaseEventType.buttonActivate, "revive");
-		MakeButton("buyreal", root, new Vector3(512, 170, 0), 260, 60, "More gems", reviveScreen, eBaseEventType.buttonActivate, "buyreal");
+		Localize(MakeButton("buyreal", root, new Vector3(512, 170, 0), 260, 60, "More gems", reviveScreen, eBaseEventType.buttonActivate, "buyreal").textMesh);
 	}
 
 	// gems and rank on a title panel, the upgrade rows sliding under it, back to the menu or play
@@ -189,8 +191,8 @@ public static partial class GameScene
 
 		Transform title = MakeObject("title", root, new Vector3(400, 720, -1)).transform;
 		MakeRenderer(MakeObject("back", title, new Vector3(0, 0, 0.5f)), 600, 70);
-		MakeText("caption", title, new Vector3(-200, 0, 0), 160, 50, "Store");
-		MakeText("lblGems", title, new Vector3(-20, 0, 0), 100, 50, "Gems");
+		Localize(MakeText("caption", title, new Vector3(-200, 0, 0), 160, 50, "Store"));
+		Localize(MakeText("lblGems", title, new Vector3(-20, 0, 0), 100, 50, "Gems"));
 		storeScreen.totalGems = MakeText("gems", title, new Vector3(70, 0, 0), 100, 50, "0");
 		Localize(MakeText("lblRank", title, new Vector3(170, 0, 0), 100, 50, "ttlRank"));
 		storeScreen.playerRank = MakeText("rank", title, new Vector3(250, 0, 0), 60, 50, "1");
@@ -204,9 +206,9 @@ public static partial class GameScene
 		storeScreen.rootLayoutY = 620;
 		storeScreen.layoutPrefab = MakeStoreRow();
 
-		MakeButton("exit", root, new Vector3(110, 60, 0), 160, 60, "Back", storeScreen, eBaseEventType.buttonActivate, "exit");
-		MakeButton("play", root, new Vector3(910, 60, 0), 160, 60, "Play", storeScreen, eBaseEventType.buttonActivate, "play");
-		MakeButton("buyreal", root, new Vector3(910, 150, 0), 160, 60, "More gems", storeScreen, eBaseEventType.buttonActivate, "buyreal");
+		Localize(MakeButton("exit", root, new Vector3(110, 60, 0), 160, 60, "Back", storeScreen, eBaseEventType.buttonActivate, "exit").textMesh);
+		Localize(MakeButton("play", root, new Vector3(910, 60, 0), 160, 60, "Play", storeScreen, eBaseEventType.buttonActivate, "play").textMesh);
+		Localize(MakeButton("buyreal", root, new Vector3(910, 150, 0), 160, 60, "More gems", storeScreen, eBaseEventType.buttonActivate, "buyreal").textMesh);
 	}
 
 	// the row prefab of an upgrade: a tap opens it (description, buy); price or lock, the level slots or the rank needed
@@ -266,17 +268,17 @@ public static partial class GameScene
 		offerScreen = MakeScreen<OfferScreen>("OfferScreen", Vector3.zero, false);
 		Transform root = offerScreen.transform;
 
-		MakeText("title", root, new Vector3(512, 620, 0), 400, 60, "Offer");
+		Localize(MakeText("title", root, new Vector3(512, 620, 0), 400, 60, "Offer"));
 		offerScreen.offerDescribe = MakeText("describe", root, new Vector3(512, 520, 0), 700, 100, "");
-		MakeText("lblGems", root, new Vector3(440, 420, 0), 120, 50, "Gems");
+		Localize(MakeText("lblGems", root, new Vector3(440, 420, 0), 120, 50, "Gems"));
 		offerScreen.totalGems = MakeText("gems", root, new Vector3(580, 420, 0), 120, 50, "0");
 		offerScreen.offerPrice = MakeText("price", root, new Vector3(512, 350, 0), 120, 50, "100");
 		offerScreen.offerEnable = NamedMaterial("offerEnable");
 		offerScreen.offerDisable = NamedMaterial("offerDisable");
 
-		MakeButton("buyOffer", root, new Vector3(380, 240, 0), 220, 70, "Buy", offerScreen, eBaseEventType.buttonActivate, "buyOffer");
-		MakeButton("next", root, new Vector3(644, 240, 0), 220, 70, "No, thanks", offerScreen, eBaseEventType.buttonActivate, "next");
-		MakeButton("buyreal", root, new Vector3(512, 140, 0), 220, 60, "More gems", offerScreen, eBaseEventType.buttonActivate, "buyreal");
+		Localize(MakeButton("buyOffer", root, new Vector3(380, 240, 0), 220, 70, "Buy", offerScreen, eBaseEventType.buttonActivate, "buyOffer").textMesh);
+		Localize(MakeButton("next", root, new Vector3(644, 240, 0), 220, 70, "No, thanks", offerScreen, eBaseEventType.buttonActivate, "next").textMesh);
+		Localize(MakeButton("buyreal", root, new Vector3(512, 140, 0), 220, 60, "More gems", offerScreen, eBaseEventType.buttonActivate, "buyreal").textMesh);
 	}
 
 	// over another screen: a thing bought for gems (a skipped task): its name, price, the gems owned
@@ -289,14 +291,14 @@ public static partial class GameScene
 		buyThingScreen.purchaseTitle = MakeText("title", root, new Vector3(0, 140, 0), 540, 50, "");
 		buyThingScreen.purchaseMsg = MakeText("message", root, new Vector3(0, 80, 0), 540, 60, "");
 		buyThingScreen.purchaseIcon = MakeRenderer(MakeObject("icon", root, new Vector3(-200, 10, 0)), 64, 64);
-		MakeText("lblPrice", root, new Vector3(-60, 10, 0), 120, 50, "Price");
+		Localize(MakeText("lblPrice", root, new Vector3(-60, 10, 0), 120, 50, "Price"));
 		buyThingScreen.purchasePrice = MakeText("price", root, new Vector3(60, 10, 0), 120, 50, "");
-		MakeText("lblGems", root, new Vector3(-60, -50, 0), 120, 50, "Gems");
+		Localize(MakeText("lblGems", root, new Vector3(-60, -50, 0), 120, 50, "Gems"));
 		buyThingScreen.totalGems = MakeText("gems", root, new Vector3(60, -50, 0), 120, 50, "");
 
-		MakeButton("buy", root, new Vector3(-170, -140, 0), 180, 60, "Buy", buyThingScreen, eBaseEventType.buttonActivate, "buyOffer");
-		MakeButton("buyreal", root, new Vector3(0, -140, 0), 140, 60, "More gems", buyThingScreen, eBaseEventType.buttonActivate, "buyreal");
-		MakeButton("cancel", root, new Vector3(170, -140, 0), 180, 60, "Cancel", buyThingScreen, eBaseEventType.buttonActivate, "cancel");
+		Localize(MakeButton("buy", root, new Vector3(-170, -140, 0), 180, 60, "Buy", buyThingScreen, eBaseEventType.buttonActivate, "buyOffer").textMesh);
+		Localize(MakeButton("buyreal", root, new Vector3(0, -140, 0), 140, 60, "More gems", buyThingScreen, eBaseEventType.buttonActivate, "buyreal").textMesh);
+		Localize(MakeButton("cancel", root, new Vector3(170, -140, 0), 180, 60, "Cancel", buyThingScreen, eBaseEventType.buttonActivate, "cancel").textMesh);
 	}
 
 	// the gem packs and the rank unlock, bought in the app (full version only): a pack to choose, buy, restore
@@ -318,6 +320,6 @@ public static partial class GameScene
 		realBuyBox.statusLine = MakeText("status", root, new Vector3(512, 360, 0), 300, 40, "Connecting...").gameObject;
 		realBuyBox.btnBuy = MakeButton("buy", root, new Vector3(400, 280, 0), 180, 60, "Buy", realBuyBox, eBaseEventType.buyItem, "buy");
 		realBuyBox.btnRestore = MakeButton("restore", root, new Vector3(624, 280, 0), 180, 60, "Restore", realBuyBox, eBaseEventType.buttonActivate, "restore");
-		MakeButton("cancel", root, new Vector3(512, 190, 0), 180, 60, "Close", realBuyBox, eBaseEventType.buttonActivate, "cancel");
+		Localize(MakeButton("cancel", root, new Vector3(512, 190, 0), 180, 60, "Close", realBuyBox, eBaseEventType.buttonActivate, "cancel").textMesh);
 	}
 }

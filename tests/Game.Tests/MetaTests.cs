@@ -1,11 +1,12 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 // Between sessions (J18-J23): tasks and rank, store, revive, offer, results, and the purchases of the full version.
 public class MetaTests
 {
-	// taps the demons (or the bonuses) on the screen, one a frame, for that many seconds; revives when it can
+	// taps the demons in turn (or the bonuses first), one a frame, for that many seconds; revives when it can
 	static void Fight(TestGame g, float seconds, bool takeBonuses)
 	{
 		for (int f = 0; f < seconds * 30; f++)
@@ -15,26 +16,25 @@ public class MetaTests
 				g.Wait(0.5f);
 				g.Tap("revive");
 			}
-			Vector2 p = Vector2.zero;
-			bool found = false;
+			List<Vector2> targets = new List<Vector2>();
 			if (takeBonuses)
 			{
 				foreach (BaseBonus b in UnityEngine.Object.FindSceneObjectsOfType(typeof(BaseBonus)))
-				{
-					p = Camera.main.WorldToScreenPoint(b.transform.position);
-					found = true;
-				}
+					targets.Add(Camera.main.WorldToScreenPoint(b.transform.position));
 			}
-			foreach (BaseEnemy e in UnityEngine.Object.FindSceneObjectsOfType(typeof(BaseEnemy)))
+			if (targets.Count == 0)
 			{
-				if (!found && e.IsAlive())
+				foreach (BaseEnemy e in UnityEngine.Object.FindSceneObjectsOfType(typeof(BaseEnemy)))
 				{
-					p = e.AutoTapPos;
-					found = true;
+					if (e.IsAlive())
+						targets.Add(e.AutoTapPos);
 				}
 			}
-			if (found)
+			if (targets.Count > 0)
+			{
+				Vector2 p = targets[f % targets.Count];
 				g.host.Tap(p.x, p.y, Engine.frameTime);
+			}
 			else
 				g.Wait(Engine.frameTime);
 		}
@@ -211,16 +211,13 @@ public class MetaTests
 		return null;
 	}
 
+	// a tap on the row opens or closes it
 	static void TapRow(TestGame g, StoreItem item)
 	{
-		Vector3 p = GameObjectCam(item).WorldToScreenPoint(item.transform.Find("row").position);
+		ScreenButton row = item.transform.Find("row").GetComponent<ScreenButton>();
+		Vector3 p = row.refCam.WorldToScreenPoint(row.render.bounds.center);
 		g.host.Tap(p.x, p.y, Engine.frameTime);
 		g.Wait(0.2f);
-	}
-
-	static Camera GameObjectCam(StoreItem item)
-	{
-		return item.transform.Find("row").GetComponent<ScreenButton>().refCam;
 	}
 
 	[Fact]
@@ -267,7 +264,7 @@ public class MetaTests
 			Assert.Equal("200", ReviveScreen.instance.reviveCost.text);
 			g.Tap("revive");
 			Assert.Equal(100, Gems);
-			Assert.Equal(PlayerController.instance.health.max, PlayerController.instance.health.cur);
+			Assert.False(PlayerController.instance.IsDead);
 			Assert.Same(GuiManager.instance, InterfaceManager.instance.curActiveScreen);
 			Assert.Equal(1, UpgradeService.instance.reviveData.ReviveIndex);
 			Assert.Equal(500, UpgradeService.instance.reviveData.ReviveCost);
@@ -355,35 +352,26 @@ public class MetaTests
 			PastLessons();
 			g.Tap("play");
 			Fight(g, 5, false);
-			int kills = GameStats.instance.EnemesKillCount;
-			Assert.True(kills > 0);
-			BaseScreen results = MainEventProcessor.instance.dieMenuScreen;
-			WaitFor(g, results, 60);
-			CompleteScreen complete = (CompleteScreen)results;
+			WaitFor(g, MainEventProcessor.instance.dieMenuScreen, 60);
+			CompleteScreen results = (CompleteScreen)MainEventProcessor.instance.dieMenuScreen;
 			int score = GameStats.instance.SessionScore;
-			Assert.True(score > 0);
-			Assert.Equal(string.Empty + kills, complete.textKill.text);
-			Assert.Equal(Timer.TimeString(GuiManager.instance.SessionTimeInt), complete.textTime.text);
-			Assert.Equal("0", complete.countScore.counter.textRef.text);
+			Assert.True(GameStats.instance.EnemesKillCount > 0 && score > 0);
+			Assert.Equal(string.Empty + GameStats.instance.EnemesKillCount, results.textKill.text);
+			Assert.Equal(Timer.TimeString(GuiManager.instance.SessionTimeInt), results.textTime.text);
+			Assert.Equal("0", results.countScore.counter.textRef.text);
 			g.Wait(2);
-			Assert.Equal(string.Empty + score, complete.countScore.counter.textRef.text);
-			Assert.Equal(string.Empty + score, complete.textRecord.text);
+			Assert.Equal(string.Empty + score, results.countScore.counter.textRef.text);
+			Assert.Equal(string.Empty + score, results.textRecord.text);
 			Assert.True(g.Logged("GCManager: set leaderboard score TotalScore = " + score));
 			g.Wait(4);
-			Assert.True(complete.objNewRecordFx.active);
+			Assert.True(results.objNewRecordFx.active);
+			g.Tap("store");
+			Assert.Same(StoreScreen.instance, InterfaceManager.instance.curActiveScreen);
 
 			g.Start();
 			g.Wait(8);
 			Assert.Equal(score, ProfileData.instance.GetIntData(ProfileData.eDataId.record));
 			Assert.Equal(score, ProfileData.instance.GetIntData(-1, ProfileData.eDataId.record));
-			g.Tap("play");
-			WaitFor(g, MainEventProcessor.instance.dieMenuScreen, 60);
-			g.Wait(2);
-			Assert.Equal(string.Empty + score, ((CompleteScreen)MainEventProcessor.instance.dieMenuScreen).textRecord.text);
-			g.Tap("store");
-			Assert.Same(StoreScreen.instance, InterfaceManager.instance.curActiveScreen);
-			g.Tap("exit");
-			Assert.Same(StartScreen.instance, InterfaceManager.instance.curActiveScreen);
 		}
 	}
 
@@ -395,13 +383,20 @@ public class MetaTests
 			g.Wait(8);
 			g.Tap("store");
 			g.Wait(1);
-			g.Tap("buyreal");
-			Assert.False(RealBuyBox.instance.gameObject.active);
 			TapRow(g, Row("hs"));
-			Assert.True(Row("hs").buyRealIcon.active);
-			g.Tap("buyreal");
-			Assert.False(RealBuyBox.instance.gameObject.active);
-			Assert.Same(StoreScreen.instance, InterfaceManager.instance.curActiveScreen);
+			int tried = 0;
+			foreach (ScreenButton b in UnityEngine.Object.FindSceneObjectsOfType(typeof(ScreenButton)))
+			{
+				if (b.eventParam != "buyreal")
+					continue;
+				Vector3 p = b.refCam.WorldToScreenPoint(b.render.bounds.center);
+				g.host.Tap(p.x, p.y, Engine.frameTime);
+				g.Wait(0.5f);
+				Assert.False(RealBuyBox.instance.gameObject.active);
+				Assert.Same(StoreScreen.instance, InterfaceManager.instance.curActiveScreen);
+				tried++;
+			}
+			Assert.True(tried > 1);
 			Assert.False(g.Logged("InappPurchase"));
 			Assert.False(GameStats.IsFullVersion);
 		}

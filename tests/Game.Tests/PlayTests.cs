@@ -8,13 +8,14 @@ using Xunit;
 public class PlayTests
 {
 	#region session helpers
-	// a player who has done the lessons (the scripted waves) plays from the menu, with these upgrades;
-	// no critical hits, so that a hit takes what HitPower says
+	// a player who has done the lessons (the scripted waves) plays from the menu, with these upgrades (as bought);
+	// no critical hits, so that a hit takes what HitPower says, and no boss in the waves
 	static TestGame Session(params string[] upgrades)
 	{
 		TestGame g = new TestGame();
 		g.Wait(8);
 		PlayerController.instance.criticalChance = 0;
+		WaveGenerator.instance.bossData.bossChance = 0;
 		foreach (WavePrefabSet lesson in WaveGenerator.instance.wavePrefabs)
 		{
 			lesson.SetComplete(true);
@@ -51,12 +52,13 @@ public class PlayTests
 		return list;
 	}
 
+	// an unhurt one in that state
 	static BaseEnemy WaitDemon(TestGame g, BaseEnemy.eEnemyID id, BaseEnemy.EnemyState state)
 	{
 		BaseEnemy found = null;
 		WaitFor(g, delegate
 		{
-			found = Demons(id).Find(delegate(BaseEnemy e) { return e.State == state; });
+			found = Demons(id).Find(delegate(BaseEnemy e) { return e.State == state && e.hits.Hp == e.hits.health; });
 			return found != null;
 		}, 30);
 		Assert.True(found != null, "no " + id + " " + state);
@@ -69,8 +71,8 @@ public class PlayTests
 		g.host.Tap(p.x, p.y, seconds);
 	}
 
-	// taps the demons (but those spared), the nearest first, until cond holds
-	static bool Fight(TestGame g, Func<bool> cond, float seconds, params BaseEnemy.eEnemyID[] spared)
+	// taps the demons, the nearest first, until cond holds
+	static bool Fight(TestGame g, Func<bool> cond, float seconds)
 	{
 		float end = Time.realtimeSinceStartup + seconds;
 		while (!cond() && Time.realtimeSinceStartup < end)
@@ -78,14 +80,14 @@ public class PlayTests
 			BaseEnemy target = null;
 			foreach (BaseEnemy e in Demons(BaseEnemy.eEnemyID.undefined))
 			{
-				if (Array.IndexOf(spared, e.EnemyId) < 0 && (target == null || e.GetPlayerDistance() < target.GetPlayerDistance()))
+				if (target == null || e.GetPlayerDistance() < target.GetPlayerDistance())
 					target = e;
 			}
 			if (target != null)
 			{
 				TapOn(g, target, Engine.frameTime);
 			}
-			g.Wait(0.2f);
+			WaitFor(g, cond, 0.2f);
 		}
 		return cond();
 	}
@@ -150,14 +152,6 @@ public class PlayTests
 	{
 		using (TestGame g = Session())
 		{
-			BaseEnemy pig = WaitDemon(g, BaseEnemy.eEnemyID.pig, BaseEnemy.EnemyState.coming);
-			TapOn(g, pig, Engine.frameTime);
-			Assert.Equal(BaseEnemy.EnemyState.pain, pig.State);
-			Assert.Equal(pig.hits.health - PlayerController.instance.HitPower, pig.hits.Hp);
-			float hp = pig.hits.Hp;
-			TapOn(g, pig, 1.0f);
-			Assert.True(pig.hits.Hp <= hp - 2, "holding hits again");
-
 			int kills = SliceTwoPigs(g);
 			Assert.True(GameStats.instance.EnemesKillCount >= kills + 2);
 			Assert.True(MessageSystem.instance.msgImage.gameObject.active);
@@ -166,6 +160,14 @@ public class PlayTests
 			g.Wait(1);
 			Assert.True(UnityEngine.Object.FindSceneObjectsOfType(typeof(BaseBonus)).Length >= drops + BonusManager.instance.drops.gemsByMultikill.min,
 				"gems for the multi kill");
+
+			BaseEnemy pig = WaitDemon(g, BaseEnemy.eEnemyID.pig, BaseEnemy.EnemyState.coming);
+			TapOn(g, pig, Engine.frameTime);
+			Assert.Equal(BaseEnemy.EnemyState.pain, pig.State);
+			Assert.Equal(pig.hits.health - PlayerController.instance.HitPower, pig.hits.Hp);
+			float hp = pig.hits.Hp;
+			TapOn(g, pig, 1.0f);
+			Assert.True(pig.hits.Hp <= hp - 2, "holding hits again");
 		}
 	}
 
@@ -189,7 +191,7 @@ public class PlayTests
 			g.Wait(0.5f);
 			TapOn(g, pig, 1.0f);
 			Assert.False(pig.IsAlive());
-			Assert.Equal(1, GameStats.instance.ChargeSliceKill);
+			Assert.Equal(GameStats.eKillType.sliceCharge, pig.killType);
 
 			// two strokes, right then left, are the double slash
 			g.Wait(0.5f);
@@ -311,4 +313,113 @@ public class PlayTests
 			Assert.Null(EnemesManager.instance.enemyRoot);
 		}
 	}
+
+	#region rules
+	[Fact]
+	public void TimeScalesMultiplyFromTheirDelayTillTheirTimeoutAndPauseOrFreezeStopTheGameTime()
+	{
+		using (TestGame g = new TestGame())
+		{
+			g.Wait(8);
+			Timer t = Timer.instance;
+			int slow = t.AddTimeScale(0, 1, 0.5f);
+			int later = t.AddTimeScale(0.5f, -1, 0.4f);
+			Assert.Equal(0.5f, Time.timeScale);
+			g.Wait(0.6f);
+			Assert.Equal(0.2f, Time.timeScale, 3);
+			g.Wait(0.5f);
+			Assert.False(t.HaveTimeScale(slow));
+			Assert.Equal(0.4f, Time.timeScale, 3);
+			Assert.Equal(0.4f * Engine.frameTime, Timer.Delta, 4);
+
+			Timer.GamePause = true;
+			g.Wait(0.1f);
+			Assert.Equal(0, Time.timeScale);
+			Assert.Equal(0, Timer.RealDelta);
+			Assert.Equal(Engine.frameTime, Timer.AbsoluteDelta, 4);
+			Timer.GamePause = false;
+			t.DelTimeScale(later);
+			t.FreezeTime(0.5f);
+			g.Wait(0.3f);
+			Assert.Equal(0, Time.timeScale);
+			g.Wait(0.3f);
+			Assert.Equal(1, Time.timeScale);
+		}
+	}
+
+	[Fact]
+	public void PowerUpTriplesSlicesNotTapsAndATappedDemonIsHitOnTillItDies()
+	{
+		using (TestGame g = Session())
+		{
+			BaseEnemy pig = WaitDemon(g, BaseEnemy.eEnemyID.pig, BaseEnemy.EnemyState.coming);
+			g.Tap("powerUp");
+			Assert.True(PlayerController.instance.IsOnPowerUp());
+			Vector2 p = pig.AutoTapPos;
+			g.host.Swipe(p.x - 100, p.y, p.x + 100, p.y, 0.1f);
+			Assert.Equal(pig.hits.health - PlayerController.instance.powerDamage, pig.hits.Hp);
+			Assert.Equal(GameStats.eKillType.sliceCharge, pig.killType);
+
+			g.Wait(0.3f);
+			float hp = pig.hits.Hp;
+			TapOn(g, pig, Engine.frameTime);
+			Assert.Equal(hp - 1, pig.hits.Hp);
+			Assert.Equal(GameStats.eKillType.slice, pig.killType);
+			// no finger down: the tapped demon is hit again and again till it dies, each a floating score
+			Assert.True(WaitFor(g, delegate { return pig.hits.Hp <= 0; }, 5));
+			Assert.Equal(GameStats.eKillType.slice, pig.killType);
+			Assert.NotEmpty(GuiManager.instance.floatingScoreGui.GetComponentsInChildren<TextMesh>());
+		}
+	}
+
+	[Fact]
+	public void AWaveEndsWhenItsDemonsAreGoneWaitsAWhileForItsDropsThenTakesThemAway()
+	{
+		using (TestGame g = Session())
+		{
+			// its spawners are done and its last demon falls: a gem lies there as the wave ends
+			Assert.True(WaitFor(g, delegate { return WaveGenerator.instance.State == WaveGenerator.eWaveState.ready; }, 5));
+			Assert.True(Fight(g, delegate
+			{
+				foreach (LEnemySpawner s in UnityEngine.Object.FindSceneObjectsOfType(typeof(LEnemySpawner)))
+				{
+					if (s.curState != LLogicItem.eState.finishing && s.curState != LLogicItem.eState.end)
+						return false;
+				}
+				return !EnemesManager.instance.IsHaveLiveEnemy(BaseEnemy.eEnemyID.undefined);
+			}, 60));
+			Assert.Equal(WaveGenerator.eWaveState.ready, WaveGenerator.instance.State);
+			BonusManager.instance.SpawnBonus(BaseBonus.eBonus.money, 1, 0, null, 1);
+			Assert.True(WaitFor(g, delegate { return WaveGenerator.instance.State == WaveGenerator.eWaveState.destroy; }, 3));
+			Assert.Null(EnemesManager.instance.enemyRoot);
+			g.Wait(0.5f);
+			Assert.True(BaseBonus.IsHaveBonuses);
+			Assert.Equal(WaveGenerator.eWaveState.destroy, WaveGenerator.instance.State);
+			g.Wait(WaveGenerator.instance.waitBonusesDelay);
+			Assert.False(BaseBonus.IsHaveBonuses);
+			Assert.True(WaitFor(g, delegate { return WaveGenerator.instance.curWaveNum == 2; }, 1));
+		}
+	}
+
+	[Fact]
+	public void ShufflingTheWavesSpawnListKeepsEveryKind()
+	{
+		for (int run = 0; run < 100; run++)
+		{
+			ListEntity root = null;
+			ListEntity[] kinds = new ListEntity[] { new ListEntity(ref root), new ListEntity(ref root), new ListEntity(ref root) };
+			ListEntity.RandomizeList(ref root);
+			Assert.Equal(3, root.Count);
+			foreach (ListEntity kind in kinds)
+			{
+				bool found = false;
+				for (ListEntity e = root; e != null; e = e.Next)
+				{
+					found |= e == kind;
+				}
+				Assert.True(found);
+			}
+		}
+	}
+	#endregion
 }

@@ -118,8 +118,8 @@ public class ListEntity {
 			ListEntity nextEl = curEl.nextEntity;
 			switch( Random.Range( 0, 3)) {
 			case 0:
-				nextEl = rootEl;
 				Swap( ref rootEl, ref curEl.nextEntity);
+				nextEl = curEl.nextEntity;
 				break;
 			case 1:
 				Swap( ref curEl.nextEntity, ref lastEl.nextEntity);
