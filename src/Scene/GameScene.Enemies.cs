@@ -26,6 +26,7 @@ public static partial class GameScene
 
 		EnemyTemplateParam.PigTemplate pig = new EnemyTemplateParam.PigTemplate();
 		pig.comingSpeed = 200;
+		pig.dropMoney = new RangeValueInt(1, 2);
 		pig.flags = (int)EnemyTemplateParam.eTemplateFlags.fatalitymarker;
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.pig, capsule, 180, DemonModel("pig", 180, PigClips()), 1, 2);
 		p.templates.pigTemplate = new EnemyTemplateParam.PigTemplate[] { pig };

@@ -116,9 +116,11 @@ public static partial class GameScene
 	static void PlayHud()
 	{
 		Transform hud = guiManager.transform;
-		MakeButton("pause", hud, new Vector3(60, 720, 0), 100, 60, "Pause", null, eBaseEventType.pauseStart, "pause");
+		Localize(MakeButton("pause", hud, new Vector3(60, 720, 0), 100, 60, "Pause", null, eBaseEventType.pauseStart, "pause").textMesh);
 		guiManager.powerUpButton = MakeButton("powerUp", hud, new Vector3(80, 60, 0), 140, 80, "Power", null, eBaseEventType.chargePowerUp, "powerUp");
+		Localize(guiManager.powerUpButton.textMesh);
 		guiManager.castButton = MakeButton("cast", hud, new Vector3(944, 60, 0), 140, 80, "Cast", null, eBaseEventType.chargeCast, "cast");
+		Localize(guiManager.castButton.textMesh);
 
 		GameObject boss = MakeObject("bossProgress", hud, new Vector3(512, 730, 0));
 		GuiProgress progress = boss.AddComponent<GuiProgress>();
@@ -307,9 +309,9 @@ public static partial class GameScene
 		pauseScreen = root.AddComponent<PauseScreen>();
 		pauseScreen.selfAllActivate = true;
 		MakeRenderer(MakeObject("back", root.transform, new Vector3(0, 0, 0.5f)), 360, 300);
-		MakeText("title", root.transform, new Vector3(0, 100, 0), 300, 60, "Pause");
-		MakeButton("continue", root.transform, new Vector3(0, 10, 0), 240, 60, "Continue", pauseScreen, eBaseEventType.buttonActivate, "continue");
-		MakeButton("exit", root.transform, new Vector3(0, -80, 0), 240, 60, "Exit", pauseScreen, eBaseEventType.buttonActivate, "exit");
+		Localize(MakeText("title", root.transform, new Vector3(0, 100, 0), 300, 60, "Pause"));
+		Localize(MakeButton("continue", root.transform, new Vector3(0, 10, 0), 240, 60, "Continue", pauseScreen, eBaseEventType.buttonActivate, "continue").textMesh);
+		Localize(MakeButton("exit", root.transform, new Vector3(0, -80, 0), 240, 60, "Exit", pauseScreen, eBaseEventType.buttonActivate, "exit").textMesh);
 		screens.Add(pauseScreen);
 		mainEvents.pauseScreen = pauseScreen;
 	}
