@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// The player: health, rank and gems of the profile, strength of the hits. Switched on for a game session.
+// The player: health, rank and gems of the profile, strength of the hits.
 public class PlayerController : MonoBehaviour
 {
 	private static PlayerController _singleton = null;
@@ -13,8 +13,7 @@ public class PlayerController : MonoBehaviour
 		public int cur = 3;
 	}
 
-	// Power slices: while the power-up is on, or with charge enabled ("ch" upgrade)
-	// when one slice bends redirectsForPower times, up to the end of its touch.
+	// power slice: on power-up, or when charge is on and one touch redirects redirectsForPower times
 	[System.Serializable]
 	public class SlicePower
 	{
@@ -77,7 +76,7 @@ public class PlayerController : MonoBehaviour
 	public float powerDamage = 3.0f;
 	public float tapHitAdd = 0.0f;
 
-	// super hit: hitCountForSuperHit hits of one touch on an enemy mark it, the next touch hits it
+	// super hit: hitCountForSuperHit hits of a touch mark an enemy, the next touch hits it
 	public GameObject superHitMarkerPrefab;
 	public Vector3 superHitMarkerSize = Vector3.one;
 	public int hitCountForSuperHit = 3;

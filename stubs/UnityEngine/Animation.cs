@@ -59,13 +59,6 @@ namespace UnityEngine
 		}
 
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(states).GetEnumerator(); }
-		public int GetClipCount() { return states.Count; }
-
-		public AnimationClip GetClip(string name)
-		{
-			AnimationState s = GetState(name);
-			return s != null ? s.clip : null;
-		}
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
@@ -107,7 +100,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade(string animation) { CrossFade(animation, 0.3f, PlayMode.StopSameLayer); }
 		public void CrossFade(string animation, float fadeLength) { CrossFade(animation, fadeLength, PlayMode.StopSameLayer); }
 
 		public void CrossFade(string animation, float fadeLength, PlayMode mode)
@@ -129,9 +121,6 @@ namespace UnityEngine
 			}
 			state.FadeTo(1f, fadeLength, false);
 		}
-
-		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
-		public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
 
 		// other states are left as they are
 		public void Blend(string animation, float targetWeight, float fadeLength)
@@ -159,12 +148,6 @@ namespace UnityEngine
 		}
 
 		public void Rewind() { foreach (AnimationState s in states) s.time = 0f; }
-
-		public void Rewind(string name)
-		{
-			AnimationState s = GetState(name);
-			if (s != null) s.time = 0f;
-		}
 
 		// applies the current state times to the transforms: there are no curves to apply here
 		public void Sample()

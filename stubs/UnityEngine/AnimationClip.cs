@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		float m_length;
 		public WrapMode wrapMode;
-		public float frameRate = 30f;
 
 		public AnimationClip()
 		{

@@ -5,7 +5,5 @@ namespace UnityEngine
 	{
 		AlwaysAnimate = 0,
 		BasedOnRenderers = 1,
-		BasedOnClipBounds = 2,
-		BasedOnUserBounds = 3,
 	}
 }

@@ -10,24 +10,6 @@ namespace UnityEngine
 		Keyframe[] m_keys;
 		public AnimationCurve() { m_keys = new Keyframe[0]; }
 
-		public AnimationCurve(params Keyframe[] keys)
-		{
-			m_keys = new Keyframe[0];
-			this.keys = keys;
-		}
-
-		// kept sorted by time
-		public Keyframe[] keys
-		{
-			get { return (Keyframe[])m_keys.Clone(); }
-			set
-			{
-				Keyframe[] k = value != null ? (Keyframe[])value.Clone() : new Keyframe[0];
-				Array.Sort(k, delegate(Keyframe a, Keyframe b) { return a.time.CompareTo(b.time); });
-				m_keys = k;
-			}
-		}
-
 		public float Evaluate(float time)
 		{
 			Keyframe[] k = m_keys;

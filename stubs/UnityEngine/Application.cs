@@ -5,6 +5,5 @@ namespace UnityEngine
 	public sealed class Application
 	{
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
-		public static void Quit() { Engine.Quit(); }
 	}
 }

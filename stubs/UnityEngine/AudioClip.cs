@@ -9,13 +9,6 @@ namespace UnityEngine
 		{
 		}
 
-		// stand-in only: a clip with its name and length in seconds
-		public AudioClip(string name, float length)
-		{
-			this.name = name;
-			m_length = length;
-		}
-
 		public float length { get { return m_length; } set { m_length = value; } }
 	}
 }

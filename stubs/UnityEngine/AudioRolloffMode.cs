@@ -5,6 +5,5 @@ namespace UnityEngine
 	{
 		Logarithmic = 0,
 		Linear = 1,
-		Custom = 2,
 	}
 }

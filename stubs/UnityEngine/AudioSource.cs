@@ -8,7 +8,6 @@ namespace UnityEngine
 		public AudioClip clip;
 		public bool loop;
 		public bool playOnAwake = true;
-		public bool mute;
 		public float volume = 1f;
 		public float pitch = 1f;
 		public float pan;

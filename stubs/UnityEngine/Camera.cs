@@ -109,32 +109,6 @@ namespace UnityEngine
 			set { m_aspect = value; }
 		}
 
-		public void ResetAspect() { m_aspect = -1f; }
-
-		public Matrix4x4 worldToCameraMatrix
-		{
-			get
-			{
-				Matrix4x4 flip = Matrix4x4.Scale(new Vector3(1f, 1f, -1f));
-				return flip * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-			}
-		}
-
-		public Matrix4x4 cameraToWorldMatrix { get { return worldToCameraMatrix.inverse; } }
-
-		public Matrix4x4 projectionMatrix
-		{
-			get
-			{
-				if (orthographic)
-				{
-					float hw = orthographicSize * aspect;
-					return Matrix4x4.Ortho(-hw, hw, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane);
-				}
-				return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
-			}
-		}
-
 		// half sizes of the view at distance z (camera space: x right, y up, z forward)
 		void HalfSize(float z, out float hw, out float hh)
 		{

@@ -3,15 +3,7 @@ namespace UnityEngine
 {
 	public sealed class Graphics
 	{
-		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer)
-		{
-		}
-
 		public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer, Camera camera)
-		{
-		}
-
-		public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer)
 		{
 		}
 

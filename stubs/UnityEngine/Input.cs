@@ -7,11 +7,6 @@ namespace UnityEngine
 
 		public static Touch[] touches { get { return (Touch[])Engine.touches.Clone(); } }
 
-		public static Touch GetTouch(int index)
-		{
-			return Engine.touches[index];
-		}
-
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return Engine.keysDown.Contains(key);

@@ -3,12 +3,9 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0,
-		Escape = 27,
 		B = 98,
 		K = 107,
 		M = 109,
-		N = 110,
-		Menu = 319
+		N = 110
 	}
 }

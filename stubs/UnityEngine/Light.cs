@@ -5,6 +5,5 @@ namespace UnityEngine
 	{
 		public Color color = new Color(1f, 1f, 1f, 1f);
 		public float intensity = 1f;
-		public float range = 10f;
 	}
 }

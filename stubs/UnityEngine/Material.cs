@@ -13,7 +13,6 @@ namespace UnityEngine
 			public Color color;
 			public Texture texture;
 			public Vector2 offset;
-			public Vector2 scale;
 		}
 
 		Prop[] props;
@@ -37,7 +36,6 @@ namespace UnityEngine
 			if (!create) return -1;
 			Array.Resize(ref props, props.Length + 1);
 			props[props.Length - 1].name = propertyName;
-			props[props.Length - 1].scale = Vector2.one;
 			return props.Length - 1;
 		}
 
@@ -49,12 +47,6 @@ namespace UnityEngine
 		{
 			get { return GetTextureOffset("_MainTex"); }
 			set { SetTextureOffset("_MainTex", value); }
-		}
-
-		public Vector2 mainTextureScale
-		{
-			get { return GetTextureScale("_MainTex"); }
-			set { SetTextureScale("_MainTex", value); }
 		}
 
 		// all zero for a property the material does not have
@@ -92,18 +84,6 @@ namespace UnityEngine
 		{
 			int i = Find(propertyName, true);
 			props[i].offset = offset;
-		}
-
-		public Vector2 GetTextureScale(string propertyName)
-		{
-			int i = Find(propertyName, false);
-			return i >= 0 ? props[i].scale : Vector2.one;
-		}
-
-		public void SetTextureScale(string propertyName, Vector2 scale)
-		{
-			int i = Find(propertyName, true);
-			props[i].scale = scale;
 		}
 	}
 }

@@ -4,9 +4,7 @@ namespace UnityEngine
 	public sealed class Mesh : Object
 	{
 		Vector3[] m_vertices = new Vector3[0];
-		Vector3[] m_normals = new Vector3[0];
 		Vector2[] m_uv = new Vector2[0];
-		Color[] m_colors = new Color[0];
 		int[] m_triangles = new int[0];
 		Bounds m_bounds;
 		int m_subMeshCount;
@@ -26,22 +24,10 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3[] normals
-		{
-			get { return (Vector3[])m_normals.Clone(); }
-			set { m_normals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
-		}
-
 		public Vector2[] uv
 		{
 			get { return (Vector2[])m_uv.Clone(); }
 			set { m_uv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; }
-		}
-
-		public Color[] colors
-		{
-			get { return (Color[])m_colors.Clone(); }
-			set { m_colors = value != null ? (Color[])value.Clone() : new Color[0]; }
 		}
 
 		public int[] triangles
@@ -54,16 +40,13 @@ namespace UnityEngine
 			}
 		}
 
-		public int vertexCount { get { return m_vertices.Length; } }
 		public int subMeshCount { get { return m_subMeshCount; } set { m_subMeshCount = value; } }
 		public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
 
 		public void Clear()
 		{
 			m_vertices = new Vector3[0];
-			m_normals = new Vector3[0];
 			m_uv = new Vector2[0];
-			m_colors = new Color[0];
 			m_triangles = new int[0];
 			m_bounds = new Bounds();
 		}
@@ -78,22 +61,6 @@ namespace UnityEngine
 			Bounds b = new Bounds(m_vertices[0], Vector3.zero);
 			for (int i = 1; i < m_vertices.Length; i++) b.Encapsulate(m_vertices[i]);
 			m_bounds = b;
-		}
-
-		// face normals summed per vertex
-		public void RecalculateNormals()
-		{
-			Vector3[] n = new Vector3[m_vertices.Length];
-			for (int i = 0; i + 2 < m_triangles.Length; i += 3)
-			{
-				int a = m_triangles[i], b = m_triangles[i + 1], c = m_triangles[i + 2];
-				Vector3 face = Vector3.Cross(m_vertices[b] - m_vertices[a], m_vertices[c] - m_vertices[a]);
-				n[a] += face;
-				n[b] += face;
-				n[c] += face;
-			}
-			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-			m_normals = n;
 		}
 	}
 }

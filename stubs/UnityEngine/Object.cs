@@ -36,11 +36,6 @@ namespace UnityEngine
 			Engine.QueueDestroy(obj, 0f);
 		}
 
-		public static void DestroyObject(Object obj, float t)
-		{
-			Engine.QueueDestroy(obj, t);
-		}
-
 		public static Object Instantiate(Object original)
 		{
 			return Cloner.Instantiate(original, false, Vector3.zero, Quaternion.identity);

@@ -1,8 +1,7 @@
-// Part of the stand-in for the Unity engine: ParticleEmitter (the legacy particles), holding its values.
+// Part of the stand-in for the Unity engine: ParticleEmitter (the legacy particles), type only.
 namespace UnityEngine
 {
 	public class ParticleEmitter : Component
 	{
-		public bool emit = true;
 	}
 }

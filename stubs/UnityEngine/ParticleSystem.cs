@@ -21,12 +21,6 @@ namespace UnityEngine
 			paused = false;
 		}
 
-		public void Stop()
-		{
-			playing = false;
-			paused = false;
-		}
-
 		// removes the particles; the time and the playing state stay
 		public void Clear()
 		{

@@ -42,20 +42,10 @@ namespace UnityEngine
 			}
 		}
 
-		public static int GetInt(string key)
-		{
-			return GetInt(key, 0);
-		}
-
 		public static int GetInt(string key, int defaultValue)
 		{
 			object v;
 			return values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
-		}
-
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
 		}
 
 		public static float GetFloat(string key, float defaultValue)
@@ -91,11 +81,6 @@ namespace UnityEngine
 		{
 			values[key] = value ?? "";
 			Save();
-		}
-
-		public static bool HasKey(string key)
-		{
-			return values.ContainsKey(key);
 		}
 
 		public static void DeleteKey(string key)

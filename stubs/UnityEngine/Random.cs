@@ -7,7 +7,6 @@ namespace UnityEngine
 		public const int defaultSeed = 12345;
 		static System.Random generator = new System.Random(defaultSeed);
 		internal static void ResetSeed() { generator = new System.Random(defaultSeed); }
-		public static int seed { set { generator = new System.Random(value); } }
 
 		// 0 .. 1, both inclusive
 		public static float value { get { return (float)(generator.Next(0, 16777217) / 16777216.0); } }
@@ -29,31 +28,6 @@ namespace UnityEngine
 				{
 					Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
 					if (v.sqrMagnitude <= 1f) return v;
-				}
-			}
-		}
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				while (true)
-				{
-					Vector2 v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-					if (v.sqrMagnitude <= 1f) return v;
-				}
-			}
-		}
-
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				while (true)
-				{
-					Vector3 v = insideUnitSphere;
-					float mag = v.magnitude;
-					if (mag > 0.0001f) return v / mag;
 				}
 			}
 		}

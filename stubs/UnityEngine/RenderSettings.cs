@@ -5,7 +5,5 @@ namespace UnityEngine
 	{
 		public static readonly Color defaultAmbientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
 		public static Color ambientLight = defaultAmbientLight;
-		public static bool fog;
-		public static Color fogColor = Color.gray;
 	}
 }

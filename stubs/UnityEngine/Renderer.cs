@@ -16,7 +16,6 @@ namespace UnityEngine
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 		public bool castShadows { get { return m_castShadows; } set { m_castShadows = value; } }
 		public bool receiveShadows { get { return m_receiveShadows; } set { m_receiveShadows = value; } }
-		public bool isVisible { get { return true; } }
 
 		public Material sharedMaterial
 		{

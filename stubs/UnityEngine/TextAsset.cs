@@ -6,8 +6,6 @@ namespace UnityEngine
 		string m_text;
 
 		// stand-in only: the host gives the text
-		public TextAsset(string text) { m_text = text; }
-
 		public TextAsset(string name, string text)
 		{
 			this.name = name;

@@ -1,9 +1,7 @@
-// Part of the stand-in for the Unity engine: Texture (holds its size only).
+// Part of the stand-in for the Unity engine: Texture (type only).
 namespace UnityEngine
 {
 	public class Texture : Object
 	{
-		public int width;
-		public int height;
 	}
 }

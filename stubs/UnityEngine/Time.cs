@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float fixedDeltaTime { get { return Engine.frameTime; } }
 
 		public static float timeScale
 		{

@@ -53,15 +53,8 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return m_localRotation.eulerAngles; }
-			set { m_localRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
 
 		// setting the parent keeps the world position, rotation and scale
 		public Transform parent
@@ -102,17 +95,6 @@ namespace UnityEngine
 				value.children.Add(this);
 				if (value.go.isPrefab && !go.isPrefab)
 					Engine.MarkPrefab(go);
-			}
-		}
-
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (!ReferenceEquals(t.m_parent, null))
-					t = t.m_parent;
-				return t;
 			}
 		}
 
@@ -173,11 +155,6 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
 		}
 
-		public Vector3 TransformDirection(Vector3 d)
-		{
-			return rotation * d;
-		}
-
 		public Vector3 InverseTransformDirection(Vector3 d)
 		{
 			return Quaternion.Inverse(rotation) * d;
@@ -194,23 +171,6 @@ namespace UnityEngine
 		public void RotateAroundLocal(Vector3 axis, float angle)
 		{
 			m_localRotation = m_localRotation * Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis);
-		}
-
-		public void Rotate(Vector3 eulerAngles)
-		{
-			m_localRotation = m_localRotation * Quaternion.Euler(eulerAngles);
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			position = position + TransformDirection(translation);
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir.sqrMagnitude > 0f)
-				rotation = Quaternion.LookRotation(dir, Vector3.up);
 		}
 
 		internal override void CopyFrom(Component source, Dictionary<Object, Object> map)

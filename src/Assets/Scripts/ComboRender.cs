@@ -1,8 +1,6 @@
 using UnityEngine;
 
-/**
- * shows the directions of the slices that build a combo, and the combo when it is found
- */
+// shows the slice directions that build a combo, and the combo found
 public class ComboRender : MonoBehaviour
 {
 	public enum ESpriteType

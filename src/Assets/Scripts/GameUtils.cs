@@ -3,7 +3,7 @@ using UnityEngine;
 // Common game helpers. Angles are in degrees.
 public static class GameUtils
 {
-	// Point named by a bone of the camera (or the camera itself), filled for the current camera place
+	// Point in the frame of a camera bone (or the camera), placed by SetupTransformPointsForCamera
 	[System.Serializable]
 	public class TransformPoint
 	{
@@ -60,8 +60,7 @@ public static class GameUtils
 	}
 
 	//-----------------------------------------------
-	// Rotation toward the main camera (billboard)
-	// onlyY - stay upright, turn around Y only; fromCamera - forward looks from the camera to the point
+	// Billboard rotation toward the main camera; onlyY - turn around Y only, fromCamera - look away from it
 	public static Quaternion GetRotateToCamera(Vector3 pos, bool onlyY, bool fromCamera)
 	{
 		Transform camTr = ExorcCamera.instance.refDefaultCamera.transform;
@@ -101,9 +100,7 @@ public static class GameUtils
 		return ExorcCamera.instance.refDefaultCamera.ViewportToWorldPoint(vp);
 	}
 
-	// The point relPos seen by cam is placed on the same screen point of cam2:
-	// offset.z - distance from cam2, offset.x/y - shift along cam2 right/up;
-	// toPos - the direction of the object: cam2 forward turned by angle (euler)
+	// relPos of cam onto the same screen point of cam2 at distance offset.z; toPos: cam2 forward turned by angle
 	public static void SetCamRelationPos(out Vector3 pos, out Vector3 toPos, Camera cam, Vector3 relPos, Camera cam2, Vector3 offset, Vector3 angle)
 	{
 		Vector3 vp = cam.WorldToViewportPoint(relPos);
@@ -113,8 +110,7 @@ public static class GameUtils
 		toPos = pos + (camTr.rotation * Quaternion.Euler(angle)) * Vector3.forward;
 	}
 
-	// pos of each point is taken in the frame of the camera bone with the point name (or the camera),
-	// rot turns the point toward the camera
+	// pos from the frame of the camera bone named by the point (or the camera) to world, rot toward the camera
 	public static void SetupTransformPointsForCamera(TransformPoint[] points)
 	{
 		Transform camTr = ExorcCamera.instance.refDefaultCamera.transform;

@@ -1,10 +1,6 @@
 using UnityEngine;
 
-/**
- * In-game interface (HUD): pause, cast and power-up buttons, magic line, boss progress,
- * floating scores and the health bars over the demons.
- * Its buttons are ScreenButtons: it is the screen that takes the input while no other screen is up.
- */
+// In-game HUD; the screen that takes the input while no other screen is up.
 public class GuiManager : BaseScreen
 {
 	private static GuiManager _singleton;

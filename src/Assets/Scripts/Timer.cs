@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-// Game time: per-frame deltas and the time scales (slowmo, stops) addressed by id.
-// Must run before the other scripts each frame.
+// Game time: frame deltas and the time scales (slowmo, stops) by id; runs before the other scripts.
 public class Timer : MonoBehaviour
 {
 	[System.Serializable]

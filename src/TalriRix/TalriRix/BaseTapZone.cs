@@ -1,10 +1,6 @@
 using UnityEngine;
 
-//===============================================================================
-/// <summary>
-/// Screen zone that takes a touch for itself (no slice trail while it is held).
-/// tapCollider is in world space; zones of the interface layer are hit by the interface camera ray.
-/// </summary>
+// zone that takes a touch for itself (no slice trail); interface layer zones use the interface camera ray
 public class BaseTapZone : MonoBehaviour, ITouchZone
 {
 	const int		interfaceLayer = 30;

@@ -6,11 +6,6 @@ public class RangeValue {
 	public float max = 0.0f;
 	
 	//-------------------------
-	public RangeValue() {
-		min = 0.0f;
-		max = 0.0f;
-	}
-	
 	public RangeValue( float minVal, float maxVal) {
 		min = minVal;
 		max = maxVal;

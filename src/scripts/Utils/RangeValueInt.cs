@@ -6,11 +6,6 @@ public class RangeValueInt {
 	public int max = 0;
 	
 	//-------------------------
-	public RangeValueInt() {
-		min = 0;
-		max = 0;
-	}
-	
 	public RangeValueInt( int minVal, int maxVal) {
 		min = minVal;
 		max = maxVal;

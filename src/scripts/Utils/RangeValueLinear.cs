@@ -7,11 +7,6 @@ public class RangeValueLinear {
 	public RangeValue linearK = new RangeValue(0.0f, 0.0f);
 	
 	//-------------------------
-	public RangeValueLinear() {
-		zeroVal = new RangeValue(-1.0f, -1.0f);
-		linearK = new RangeValue(0.0f, 0.0f);
-	}
-	
 	public RangeValue GetRange( int waveNumber) {
 		return new RangeValue( zeroVal.min + linearK.min * waveNumber, zeroVal.max + linearK.max * waveNumber);
 	}

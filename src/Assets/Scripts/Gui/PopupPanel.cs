@@ -18,7 +18,7 @@ public class PopupPanel
 	public bool IsEnable { get { return enable; } }
 	public bool IsMoving { get { return moveDir != 0.0f; } }
 
-	// root stands at its shown (or hidden) place now: store the shown position and keep the panel there
+	// root stands at its shown (or hidden) place now: keep it there
 	public void SetupPos(bool shown)
 	{
 		if (!havePos)

@@ -7,7 +7,7 @@ public class FlyIcon : MonoBehaviour
 	[System.Serializable]
 	public class Parameters
 	{
-		// icon that flies (a sprite on the interface layer); it takes the material of the flight
+		// sprite on the interface layer, takes the material of the flight
 		public GameObject iconPrefab;
 		// effect at the end of a flight
 		public GameObject flyEndFx;
@@ -25,10 +25,7 @@ public class FlyIcon : MonoBehaviour
 	private GameObject flyEndFx;
 	private MagicLine.IMagicTaker taker;
 
-	/**
-	 * creates an icon that flies from a point seen by the camera cam to a point of the interface camera;
-	 * fromSize is the size of the icon at the start (units of cam), toSize at the end (interface units)
-	 */
+	// icon flying from fromPos seen by cam (size fromSize) to toPos on the interface (size toSize)
 	public static FlyIcon CreateInstance(Camera cam, Vector3 fromPos, float fromSize, Vector3 toPos, Vector2 toSize, Material mat, FinishFlyDelegate onFinish, int param)
 	{
 		FlyIcon.Parameters flyParams = InterfaceManager.instance.flyIcon;

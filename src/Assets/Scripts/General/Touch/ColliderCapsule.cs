@@ -59,7 +59,7 @@ public class ColliderCapsule : ICollider
 		return RayDistSqr(ray, p0, p1, height + rad) <= rad * rad;
 	}
 
-	// squared distance between the ray and the segment p0-p1; extent: how far the shape reaches from the segment middle
+	// squared distance from the ray to the segment p0-p1; extent - reach of the shape from the segment middle
 	internal static float RayDistSqr(Ray ray, Vector3 p0, Vector3 p1, float extent)
 	{
 		float len = (ray.origin - (p0 + p1) * 0.5f).magnitude + extent;
@@ -71,7 +71,7 @@ public class ColliderCapsule : ICollider
 	{
 		Vector3 mid = (p0 + p1) * 0.5f;
 		float len = Mathf.Max((from.origin - mid).magnitude, (to.origin - mid).magnitude) + extent;
-		// both rays leave one eye, so the swept surface is the plane piece between them; take it deep enough
+		// both rays start at one eye: the swept surface is the plane piece between them
 		len = 2f * len + (to.origin - from.origin).magnitude;
 		Vector3 a0 = from.origin;
 		Vector3 a1 = to.origin;
@@ -168,7 +168,7 @@ public class ColliderCapsule : ICollider
 			&& Vector3.Dot(Vector3.Cross(a - c, x - c), n) >= 0f;
 	}
 
-	// squared distance to the triangle plane when the point lies over the triangle, else a big value (the edges answer)
+	// squared distance to the triangle plane if the point projects inside it, else MaxValue
 	static float PointFaceDistSqr(Vector3 p, Vector3 a, Vector3 b, Vector3 c, Vector3 n)
 	{
 		float dn = Vector3.Dot(n, p - a);

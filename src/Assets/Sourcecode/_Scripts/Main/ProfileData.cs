@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// Saved data of the player profiles (0..2) and the data shared by all of them (profile -1), kept in PlayerPrefs.
+// Saved data of the profiles (0..2) and the shared data (profile -1) in PlayerPrefs.
 public class ProfileData
 {
 	public enum eDataId
