@@ -178,7 +178,8 @@ public static partial class GameScene
 		return s;
 	}
 
-	// eight camera viewpoints in a ring, each with a track to the next
+	// eight camera viewpoints in a ring, each with a track to the next; from the others, tracks that only the death
+	// camera takes (MainEventProcessor.DeathCamera) to 0, 2, 5, 6 and 7
 	static void BuildViewpoints()
 	{
 		GameObject folder = MakeObject("Viewpoints", gameRoot.transform, Vector3.zero);
@@ -186,13 +187,31 @@ public static partial class GameScene
 		{
 			viewpoints.Add(MakeViewpoint(i, folder.transform));
 		}
+		int[] deathPoints = new int[] { 0, 2, 5, 6, 7 };
 		for (int i = 0; i < viewpoints.Count; i++)
 		{
-			CamViewpoint.ToTrack track = new CamViewpoint.ToTrack();
-			track.track = MakeClip("track" + i + "_" + ((i + 1) % viewpoints.Count), 2.0f);
-			track.toViewpoint = viewpoints[(i + 1) % viewpoints.Count];
-			viewpoints[i].toTracks = new CamViewpoint.ToTrack[] { track };
+			int next = (i + 1) % viewpoints.Count;
+			List<CamViewpoint.ToTrack> tracks = new List<CamViewpoint.ToTrack>();
+			tracks.Add(MakeTrack(i, next, 1.0f));
+			if (Array.IndexOf(deathPoints, i) < 0)
+			{
+				foreach (int d in deathPoints)
+				{
+					if (d != next)
+						tracks.Add(MakeTrack(i, d, -1.0f));
+				}
+			}
+			viewpoints[i].toTracks = tracks.ToArray();
 		}
+	}
+
+	static CamViewpoint.ToTrack MakeTrack(int from, int to, float chance)
+	{
+		CamViewpoint.ToTrack track = new CamViewpoint.ToTrack();
+		track.track = MakeClip("track" + from + "_" + to, 2.0f);
+		track.toViewpoint = viewpoints[to];
+		track.chance = chance;
+		return track;
 	}
 
 	static CamViewpoint MakeViewpoint(int index, Transform folder)
