@@ -55,6 +55,20 @@ public class MetaTests
 		ProfileData.instance.WavePrefabComplete("bossIntro", true);
 	}
 
+	// a player with one revive and these gems plays till the revive screen shows
+	static void PlayToRevive(TestGame g, int gems)
+	{
+		g.Wait(8);
+		PastLessons();
+		ProfileData.instance.SetData(ProfileData.eDataId.storeList1, "rv1");
+		ProfileData.instance.SetData(ProfileData.eDataId.gemsQnt, gems);
+		g.Start();
+		g.Wait(8);
+		g.Tap("play");
+		WaitFor(g, ReviveScreen.instance, 60);
+		g.Wait(0.5f);
+	}
+
 	static int Gems
 	{
 		get { return ProfileData.instance.GetIntData(ProfileData.eDataId.gemsQnt); }
@@ -252,15 +266,7 @@ public class MetaTests
 	{
 		using (TestGame g = new TestGame())
 		{
-			g.Wait(8);
-			PastLessons();
-			ProfileData.instance.SetData(ProfileData.eDataId.storeList1, "rv1");
-			ProfileData.instance.SetData(ProfileData.eDataId.gemsQnt, 300);
-			g.Start();
-			g.Wait(8);
-			g.Tap("play");
-			WaitFor(g, ReviveScreen.instance, 60);
-			g.Wait(0.5f);
+			PlayToRevive(g, 300);
 			Assert.Equal("200", ReviveScreen.instance.reviveCost.text);
 			g.Tap("revive");
 			Assert.Equal(100, Gems);
@@ -280,15 +286,7 @@ public class MetaTests
 	{
 		using (TestGame g = new TestGame())
 		{
-			g.Wait(8);
-			PastLessons();
-			ProfileData.instance.SetData(ProfileData.eDataId.storeList1, "rv1");
-			ProfileData.instance.SetData(ProfileData.eDataId.gemsQnt, 100);
-			g.Start();
-			g.Wait(8);
-			g.Tap("play");
-			WaitFor(g, ReviveScreen.instance, 60);
-			g.Wait(0.5f);
+			PlayToRevive(g, 100);
 			Assert.False(g.Button("revive").EnableButton);
 			g.Tap("revive");
 			Assert.Same(ReviveScreen.instance, InterfaceManager.instance.curActiveScreen);
