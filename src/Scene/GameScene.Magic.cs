@@ -36,7 +36,7 @@ public static partial class GameScene
 		symbolBase.userSymbols = new SymbolObject[2];
 		for (int i = 0; i < symbolBase.userSymbols.Length; i++)
 		{
-			GameObject go = MakeObject("symbol" + (i + 1), symbolBase.transform, new Vector3(0, 600, 0), new Vector3(128, 128, 1), guiLayer);
+			GameObject go = MakeObject("symbol" + (i + 1), symbolBase.transform, screenOrigin + new Vector3(512, 600, 0), new Vector3(128, 128, 1), guiLayer);
 			MeshFilter filter = go.AddComponent<MeshFilter>();
 			filter.sharedMesh = new Mesh();
 			SymbolObject symbol = go.AddComponent<SymbolObject>();

@@ -203,7 +203,7 @@ public static partial class GameScene
 		slice.frameCamera = guiCamera;
 		slice.movingRoot = MakeObject("rows", slice.transform, Vector3.zero).transform;
 		storeScreen.sliceScr = slice;
-		storeScreen.rootLayoutY = 620;
+		storeScreen.rootLayoutY = screenOrigin.y + 620;
 		storeScreen.layoutPrefab = MakeStoreRow();
 
 		Localize(MakeButton("exit", root, new Vector3(110, 60, 0), 160, 60, "Back", storeScreen, eBaseEventType.buttonActivate, "exit").textMesh);
@@ -211,7 +211,8 @@ public static partial class GameScene
 		Localize(MakeButton("buyreal", root, new Vector3(910, 150, 0), 160, 60, "More gems", storeScreen, eBaseEventType.buttonActivate, "buyreal").textMesh);
 	}
 
-	// the row prefab of an upgrade: a tap opens it (description, buy); price or lock, the level slots or the rank needed
+	// the row prefab of an upgrade, placed at the middle of the screen's width: a tap opens it (description, buy);
+	// price or lock (a tap: the rank unlock), the level slots or the rank needed
 	static ScrLayout MakeStoreRow()
 	{
 		GameObject row = MakeObject("StoreRow", null, Vector3.zero, guiLayer);
@@ -223,13 +224,13 @@ public static partial class GameScene
 		item.openLayoutHeight = -150;
 		layout.layDown.offset = item.closeLayoutHeight;
 
-		ScreenButton open = RowButton("row", row.transform, new Vector3(420, 0, 0.5f), 680, 58, null, item, eBaseEventType.folderState);
-		item.gradeIcon = MakeRenderer(MakeObject("icon", row.transform, new Vector3(120, 0, 0)), 48, 48);
-		item.nameText = MakeText("name", row.transform, new Vector3(260, 10, 0), 200, 30, "");
-		item.quantityText = MakeText("level", row.transform, new Vector3(400, 10, 0), 40, 30, "0");
-		item.rankReqLabel = MakeText("rankReq", row.transform, new Vector3(500, -15, 0), 240, 26, "");
+		ScreenButton open = RowButton("row", row.transform, new Vector3(-92, 0, 0.5f), 680, 58, null, item, eBaseEventType.folderState);
+		item.gradeIcon = MakeRenderer(MakeObject("icon", row.transform, new Vector3(-392, 0, 0)), 48, 48);
+		item.nameText = MakeText("name", row.transform, new Vector3(-252, 10, 0), 200, 30, "");
+		item.quantityText = MakeText("level", row.transform, new Vector3(-112, 10, 0), 40, 30, "0");
+		item.rankReqLabel = MakeText("rankReq", row.transform, new Vector3(-12, -15, 0), 240, 26, "");
 
-		Transform slots = MakeObject("slots", row.transform, new Vector3(440, -15, 0)).transform;
+		Transform slots = MakeObject("slots", row.transform, new Vector3(-72, -15, 0)).transform;
 		item.upgradeSlots = new Renderer[5];
 		for (int i = 0; i < item.upgradeSlots.Length; i++)
 		{
@@ -238,12 +239,12 @@ public static partial class GameScene
 		item.upgradeSlotEmpty = NamedMaterial("slotEmpty");
 		item.upgradeSlotBuy = NamedMaterial("slotBuy");
 
-		item.priceText = MakeText("price", row.transform, new Vector3(640, 10, 0), 100, 30, "");
-		item.lockIcon = MakeRenderer(MakeObject("lock", row.transform, new Vector3(640, 10, 0)), 40, 40);
+		item.priceText = MakeText("price", row.transform, new Vector3(128, 10, 0), 100, 30, "");
+		item.lockIcon = RowButton("buyunlock", row.transform, new Vector3(128, 10, 0), 40, 40, null, item, eBaseEventType.buttonActivate).render;
 		item.buyRealIcon = RowButton("buyreal", item.priceText.transform, new Vector3(80, 0, 0), 50, 40, "+", item, eBaseEventType.buttonActivate).gameObject;
 
-		item.descrText = MakeText("descr", row.transform, new Vector3(330, -70, 0), 440, 50, "");
-		item.buyButton = RowButton("buy", row.transform, new Vector3(660, -70, 0), 120, 50, "", item, eBaseEventType.buyItem).textMesh;
+		item.descrText = MakeText("descr", row.transform, new Vector3(-182, -70, 0), 440, 50, "");
+		item.buyButton = RowButton("buy", row.transform, new Vector3(148, -70, 0), 120, 50, "", item, eBaseEventType.buyItem).textMesh;
 
 		item.commonList = new GameObject[] { open.gameObject, item.gradeIcon.gameObject, item.nameText.gameObject, item.quantityText.gameObject };
 		item.openList = new GameObject[] { item.descrText.gameObject, item.buyButton.gameObject };

@@ -4,7 +4,8 @@ using UnityEngine;
 // (WaveGenerator and its spawner prefab), the demons (EnemesManager; its table in GameScene.Enemies.cs), the HUD of
 // GuiManager, the drops (BonusManager), the wound and darken screens, the pause screen, and the helpers of a fight:
 // effects, lights, messages, combos, trails, items, buffs, camera shakes.
-// The main camera stands at the origin and looks along +z: the spawn points lie before it on the ground.
+// The main camera stands behind the player (its rig: GameScene.cs) and looks along +z: the spawn points lie before it
+// on the ground.
 public static partial class GameScene
 {
 	internal static TrackService trackService;
@@ -112,7 +113,8 @@ public static partial class GameScene
 		BuildEnemies(playEnemes);
 	}
 
-	// pause (top left), power-up and cast (bottom corners), the boss bar (top), the floating scores
+	// pause (top left), power-up and cast (bottom corners), the boss bar (top), the combo's directions and symbol
+	// (under it), the floating scores
 	static void PlayHud()
 	{
 		Transform hud = guiManager.transform;
@@ -130,6 +132,14 @@ public static partial class GameScene
 			MakeRenderer(MakeObject("shield", boss.transform, new Vector3(0, 0, 0.1f)), 400, 16).transform
 		};
 		guiManager.bossProgress = progress;
+
+		ComboRender combo = MakeObject("ComboRender", hud, new Vector3(512, 650, 0)).AddComponent<ComboRender>();
+		combo.sprites = new Renderer[4];
+		for (int i = 0; i < combo.sprites.Length; i++)
+		{
+			combo.sprites[i] = MakeRenderer(MakeObject("sprite" + (i + 1), combo.transform, new Vector3(-105 + 70 * i, 0, 0)), 64, 64);
+		}
+		combo.dirMaterial = NamedMaterial("comboDirection");
 
 		FloatingScoreGui scores = MakeObject("scores", hud, Vector3.zero).AddComponent<FloatingScoreGui>();
 		GameObject score = MakeObject("score", null, Vector3.zero, guiLayer);
@@ -271,17 +281,19 @@ public static partial class GameScene
 		multiKill.killCount = 2;
 		multiKill.text = "Multi kill!";
 		playMessageSystem.comboList = new MessageSystem.ComboMessage[] { multiKill };
-		playMessageSystem.msgImage = PlayMessage("msgImage", Vector3.zero);
-		playMessageSystem.msgBigImage = PlayMessage("msgBigImage", new Vector3(512, 384, 0));
+		playMessageSystem.msgImage = PlayMessage("msgImage");
+		playMessageSystem.msgBigImage = PlayMessage("msgBigImage");
 	}
 
-	// the text's offset from the message's place (a big message is placed at 0,0)
-	static MessageImage PlayMessage(string name, Vector3 textOffset)
+	// a big message is placed at 0,0: the middle of the screen; the others where the main camera sees their place,
+	// kept off the screen's edges
+	static MessageImage PlayMessage(string name)
 	{
 		GameObject go = MakeObject(name, playMessageSystem.transform, Vector3.zero, guiLayer);
 		MessageImage msg = go.AddComponent<MessageImage>();
 		msg.refCamera = guiCamera;
-		msg.refText = MakeText("text", go.transform, textOffset, 300, 60, "");
+		msg.borderLimit = new Vector2(0.15f, 0.1f);
+		msg.refText = MakeText("text", go.transform, Vector3.zero, 300, 60, "");
 		return msg;
 	}
 

@@ -199,7 +199,7 @@ public static partial class GameScene
 			tutor.tutorModel.modelPrefab = hand;
 			tutor.tutorModel.aniName = "tap";
 		}
-		TextMesh hint = MakeText("hint", root.transform, new Vector3(512, 280, -2), 700, 50, name);
+		TextMesh hint = MakeText("hint", root.transform, screenOrigin + new Vector3(512, 280, -2), 700, 50, name);
 		hint.gameObject.layer = guiLayer;
 		hint.gameObject.AddComponent<LocString>().textMesh = hint;
 		return WavesPrefab(root);

@@ -8,10 +8,14 @@ using UnityEngine;
 // the StartupLauncher and the InterfaceManager. The launcher then switches the game on (launchFolders).
 // Parts: BuildCore (cameras, managers, launcher, task panel), BuildMenus (GameScene.Menus.cs), then the partial
 // BuildPlay, BuildMagic, BuildMeta, BuildWaves of later files, in that order, all before activation.
-// The screen is 1024 x 768: on the GUI layer world x,y equal screen pixels (z: nearer is lower).
+// The screen is 1024 x 768. The interface camera looks at the world origin, the middle of the screen, where the
+// game centres its drawn symbols and big messages; under the Interface and Startup roots (at screenOrigin) local x,y
+// equal screen pixels (z: nearer is lower). The main camera stands in a rig behind the player, who is at the origin.
 public static partial class GameScene
 {
 	public const int guiLayer = 30;
+	// the bottom left of the screen in the interface camera's world
+	internal static readonly Vector3 screenOrigin = new Vector3(-512, -384, 0);
 
 	// shared state of the parts
 	internal static Camera guiCamera;
@@ -75,11 +79,11 @@ public static partial class GameScene
 
 	static void BuildCore()
 	{
-		guiCamera = MakeObject("Interface Camera", null, new Vector3(512, 384, -10), guiLayer).AddComponent<Camera>();
+		guiCamera = MakeObject("Interface Camera", null, new Vector3(0, 0, -10), guiLayer).AddComponent<Camera>();
 		guiCamera.orthographic = true;
 		guiCamera.orthographicSize = 384;
 		guiCamera.nearClipPlane = 0.3f;
-		guiCamera.farClipPlane = 100;
+		guiCamera.farClipPlane = 1000;
 		guiCamera.depth = 1;
 		guiCamera.cullingMask = 1 << guiLayer;
 
@@ -109,8 +113,10 @@ public static partial class GameScene
 		Add<TaskManager>("TaskManager");
 		BuildViewpoints();
 
-		GameObject camObj = MakeObject("Main Camera", null, Vector3.zero, 0);
-		launchFolders.Add(camObj);
+		// the camera's tracks play in the rig (TrackAniModifier): it stands 400 behind the player
+		GameObject rig = MakeObject("Camera Rig", null, new Vector3(0, 0, -400), 0);
+		launchFolders.Add(rig);
+		GameObject camObj = MakeObject("Main Camera", rig.transform, Vector3.zero);
 		mainCamera = camObj.AddComponent<Camera>();
 		mainCamera.isMain = true;
 		mainCamera.fieldOfView = 60;
@@ -123,7 +129,7 @@ public static partial class GameScene
 		camObj.AddComponent<TouchController>();
 		cameraMove = camObj.AddComponent<CameraMoveControl>();
 
-		interfaceRoot = MakeObject("Interface", null, Vector3.zero, guiLayer);
+		interfaceRoot = MakeObject("Interface", null, screenOrigin, guiLayer);
 		interfaceManager = interfaceRoot.AddComponent<InterfaceManager>();
 		guiManager = MakeObject("GuiManager", interfaceRoot.transform, Vector3.zero).AddComponent<GuiManager>();
 		screens.Add(guiManager);
@@ -136,7 +142,7 @@ public static partial class GameScene
 	// a blank back and two blank logos; at the end the launcher switches on launchFolders
 	static void BuildStartup()
 	{
-		startupRoot = MakeObject("Startup", null, Vector3.zero, guiLayer);
+		startupRoot = MakeObject("Startup", null, screenOrigin, guiLayer);
 		launcher = startupRoot.AddComponent<StartupLauncher>();
 		launcher.startupBack = MakeRenderer(MakeObject("back", startupRoot.transform, new Vector3(512, 384, 5)), 1024, 768);
 		launcher.logos = new Renderer[]
@@ -245,6 +251,7 @@ public static partial class GameScene
 		Localize(MakeText("rank", common, new Vector3(-100, -20, 0), 80, 30, "ttlRank"));
 		taskGui.rankNum = MakeText("rankNum", common, new Vector3(-40, -20, 0), 40, 30, "1");
 		taskGui.gemsCounter = MakeText("gems", common, new Vector3(90, -20, 0), 100, 30, "0");
+		MakeButton("buyreal", common, new Vector3(150, -20, 0), 30, 30, "+", taskGui, eBaseEventType.buttonActivate, "buyreal").isMovedElement = true;
 		ScreenButton fullVer = MakeButton("buyFullVer", common, new Vector3(0, -65, 0), 240, 40, "Full Version", taskGui, eBaseEventType.buttonActivate, "buyFullVer");
 		fullVer.isMovedElement = true;
 		Localize(fullVer.textMesh);

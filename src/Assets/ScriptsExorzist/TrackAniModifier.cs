@@ -76,7 +76,10 @@ public class TrackAniModifier : TransformMod
 			return;
 		}
 		if(refAni == null) {
+			// the track moves the camera in the frame of its rig (the camera's parent)
 			GameObject trackObj = new GameObject("TrackAniModifier");
+			trackObj.transform.parent = CameraMoveControl.instance.transform.parent;
+			trackObj.transform.localPosition = Vector3.zero;
 			refAni = trackObj.AddComponent<Animation>();
 			refAni.playAutomatically = false;
 		}
