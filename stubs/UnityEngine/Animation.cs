@@ -1,6 +1,6 @@
 // Part of the stand-in for the Unity engine: Animation, named clip states whose time runs with the frames.
 // No curves move transforms: a state only keeps its time, weight and enabled flag, and stops at the end of
-// its clip unless it loops (Loop, PingPong, ClampForever).
+// its clip.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -16,7 +16,6 @@ namespace UnityEngine
 	{
 		List<AnimationState> states = new List<AnimationState>();
 		AnimationClip m_clip;
-		WrapMode m_wrapMode;
 		public bool playAutomatically = true;
 		public AnimationCullingType cullingType = AnimationCullingType.BasedOnRenderers;
 
@@ -28,16 +27,6 @@ namespace UnityEngine
 			{
 				m_clip = value;
 				if (value != null && GetState(value.name) == null) states.Add(new AnimationState(this, value, value.name));
-			}
-		}
-
-		public WrapMode wrapMode
-		{
-			get { return m_wrapMode; }
-			set
-			{
-				m_wrapMode = value;
-				foreach (AnimationState s in states) s.wrapMode = value;
 			}
 		}
 

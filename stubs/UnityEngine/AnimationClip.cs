@@ -4,7 +4,6 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		float m_length;
-		public WrapMode wrapMode;
 
 		public AnimationClip()
 		{

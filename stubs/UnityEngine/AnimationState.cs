@@ -18,7 +18,6 @@ namespace UnityEngine
 		public float speed = 1f;
 		public float weight;
 		public int layer;
-		public WrapMode wrapMode;
 		public AnimationBlendMode blendMode;
 
 		internal AnimationState(Animation owner, AnimationClip clip, string name)
@@ -26,7 +25,6 @@ namespace UnityEngine
 			this.owner = owner;
 			m_clip = clip;
 			m_name = name;
-			wrapMode = clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : owner.wrapMode;
 		}
 
 		public string name { get { return m_name; } set { m_name = value; } }
@@ -88,8 +86,6 @@ namespace UnityEngine
 					}
 				}
 			}
-			WrapMode mode = wrapMode;
-			if (mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever) return;
 			if ((speed >= 0f && m_time >= length) || (speed < 0f && m_time <= 0f)) Stop();
 		}
 	}

@@ -9,7 +9,6 @@ namespace UnityEngine
 		public bool loop;
 		public bool playOnAwake = true;
 		public float volume = 1f;
-		public float pitch = 1f;
 		public float pan;
 		public float panLevel = 1f;
 		public float minDistance = 1f;
@@ -49,7 +48,7 @@ namespace UnityEngine
 				Stop();
 				return;
 			}
-			m_time += Engine.frameTime * pitch;
+			m_time += Engine.frameTime;
 			if (m_time >= clip.length)
 			{
 				if (loop) m_time = clip.length > 0f ? m_time % clip.length : 0f;

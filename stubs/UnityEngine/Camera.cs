@@ -18,7 +18,6 @@ namespace UnityEngine
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		// stand-in only: flags the main camera (Unity uses the "MainCamera" tag)
 		public bool isMain;
-		float m_aspect = -1f;
 		static Camera s_main;
 		static Camera s_current;
 
@@ -102,11 +101,9 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_aspect > 0f) return m_aspect;
 				Rect pr = pixelRect;
 				return pr.height > 0f ? pr.width / pr.height : 1f;
 			}
-			set { m_aspect = value; }
 		}
 
 		// half sizes of the view at distance z (camera space: x right, y up, z forward)

@@ -1,12 +1,12 @@
 // Part of the stand-in for the Unity engine: Component, the base of everything that sits on a GameObject.
-// Note for part B: Instantiate clones a component with CopyFrom below. The default copies, by reflection, the
+// Instantiate clones a component with CopyFrom below. The default copies, by reflection, the
 // serialized fields (public or [SerializeField], not [NonSerialized]; [Serializable] classes, arrays and lists
 // deep-copied; Object references into the cloned hierarchy remapped) and, for engine (UnityEngine) classes,
 // also their public read/write properties of simple kinds (value types, string, Object, arrays of those),
 // declared below Component. A class keeping state in private fields (e.g. Animation's clips and states)
 // overrides CopyFrom (call base first) and uses Cloner.Remap(obj, map) for its Object references.
 // Engine classes get lifecycle through the internal virtual OnEngine* hooks (MonoBehaviours through messages).
-// Components are created with Activator.CreateInstance(type, true): keep a parameterless constructor.
+// AddComponent creates a component with its parameterless constructor (Activator.CreateInstance(type, true)).
 using System;
 using System.Collections.Generic;
 

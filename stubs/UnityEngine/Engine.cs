@@ -1,10 +1,8 @@
 // Part of the stand-in for the Unity engine: the host's frame loop, input feed and world bookkeeping.
-// For part B (ub): `internal static IEnumerable<GameObject> AllObjects` lists the live scene GameObjects
-// (not destroyed, not prefabs; active or not: check go.active). Reset() calls Random.ResetSeed() and then
-// `static partial void OnReset()`: implement it in EngineScreen.cs if part B has other static state to clear.
-// Component hooks part B may override (see Component.cs): OnEngineAwake/Enable/Disable/Update/Destroy, CopyFrom.
-// Host API: Reset, Step, Run, SetTouches, PressKey, PressMouse, onFrameEnd, Quit/quitRequested, SetExecutionOrder,
-// MarkPrefab (a prefab is kept out of the scene: build it inactive, wire it, MarkPrefab it, then set it active).
+// AllObjects lists the live scene GameObjects (not destroyed, not prefabs; active or not). Reset() puts the world,
+// the random generator and the engine's statics (OnReset, EngineScreen.cs) back to their first state.
+// Host API: Reset, Step, Run, SetTouches, onFrameEnd, Quit/quitRequested, SetExecutionOrder, MarkPrefab (a prefab
+// is kept out of the scene and never runs; it is cloned by Instantiate).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -24,9 +22,6 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
 
 		internal static Touch[] touches = new Touch[0];
-		static Touch[] lastTouches = new Touch[0];
-		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-		internal static readonly HashSet<int> mouseDown = new HashSet<int>();
 
 		public static event Action onFrameEnd;
 		public static bool quitRequested;
@@ -55,9 +50,6 @@ namespace UnityEngine
 			frameListDirty = false;
 			pendingDestroy.Clear();
 			touches = new Touch[0];
-			lastTouches = new Touch[0];
-			keysDown.Clear();
-			mouseDown.Clear();
 			onFrameEnd = null;
 			quitRequested = false;
 			Time.Reset();
@@ -92,10 +84,7 @@ namespace UnityEngine
 					Send(c, Msg.LateUpdate);
 			}
 			ApplyDestroys();
-			lastTouches = touches;
 			touches = new Touch[0];
-			keysDown.Clear();
-			mouseDown.Clear();
 			if (onFrameEnd != null)
 				onFrameEnd();
 		}
@@ -108,30 +97,10 @@ namespace UnityEngine
 				Step();
 		}
 
-		// the touches seen during the next frame; deltaPosition comes from the same finger in the last frame
+		// the touches seen during the next frame
 		public static void SetTouches(params Touch[] list)
 		{
-			Touch[] res = new Touch[list.Length];
-			for (int i = 0; i < list.Length; i++)
-			{
-				res[i] = list[i];
-				foreach (Touch last in lastTouches)
-				{
-					if (last.fingerId == res[i].fingerId && res[i].phase != TouchPhase.Began)
-						res[i].deltaPosition = res[i].position - last.position;
-				}
-			}
-			touches = res;
-		}
-
-		public static void PressKey(KeyCode key)
-		{
-			keysDown.Add(key);
-		}
-
-		public static void PressMouse(int button)
-		{
-			mouseDown.Add(button);
+			touches = (Touch[])list.Clone();
 		}
 
 		public static void Quit()
@@ -355,7 +324,7 @@ namespace UnityEngine
 			}
 		}
 
-		// the engine hooks of part B's components
+		// the engine hooks of the engine's own components
 		static void Call(Component c, Msg m)
 		{
 			try

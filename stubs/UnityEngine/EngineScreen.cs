@@ -1,4 +1,5 @@
-// Part of the stand-in for the Unity engine: the text screen (what each camera would draw) and part B's reset.
+// Part of the stand-in for the Unity engine: the text screen (what each camera would draw) and the reset of the
+// cameras', render settings' and application's statics.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;

@@ -1,4 +1,5 @@
-// Part of the stand-in for the Unity engine: Input answers what the host fed for this frame.
+// Part of the stand-in for the Unity engine: Input answers the touches the host fed for this frame; the device has
+// no keyboard or mouse, so no key or button is ever down.
 namespace UnityEngine
 {
 	public static class Input
@@ -9,12 +10,12 @@ namespace UnityEngine
 
 		public static bool GetKeyDown(KeyCode key)
 		{
-			return Engine.keysDown.Contains(key);
+			return false;
 		}
 
 		public static bool GetMouseButtonDown(int button)
 		{
-			return Engine.mouseDown.Contains(button);
+			return false;
 		}
 	}
 }

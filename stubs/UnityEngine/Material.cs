@@ -41,13 +41,8 @@ namespace UnityEngine
 
 		public bool HasProperty(string propertyName) { return Find(propertyName, false) >= 0; }
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
-		public Vector2 mainTextureOffset
-		{
-			get { return GetTextureOffset("_MainTex"); }
-			set { SetTextureOffset("_MainTex", value); }
-		}
+		public Texture mainTexture { get { return props[Find("_MainTex", true)].texture; } set { SetTexture("_MainTex", value); } }
+		public Vector2 mainTextureOffset { set { SetTextureOffset("_MainTex", value); } }
 
 		// all zero for a property the material does not have
 		public Color GetColor(string propertyName)
@@ -62,22 +57,10 @@ namespace UnityEngine
 			props[i].color = color;
 		}
 
-		public Texture GetTexture(string propertyName)
-		{
-			int i = Find(propertyName, false);
-			return i >= 0 ? props[i].texture : null;
-		}
-
 		public void SetTexture(string propertyName, Texture texture)
 		{
 			int i = Find(propertyName, true);
 			props[i].texture = texture;
-		}
-
-		public Vector2 GetTextureOffset(string propertyName)
-		{
-			int i = Find(propertyName, false);
-			return i >= 0 ? props[i].offset : Vector2.zero;
 		}
 
 		public void SetTextureOffset(string propertyName, Vector2 offset)

@@ -1,5 +1,5 @@
 // Part of the stand-in for the Unity engine: PlayerPrefs kept in a text file, one "type key value" a line.
-// The file is named by UseFile(path), else the environment variable DEMONS_PREFS, else "player.prefs".
+// The host names the file with UseFile(path) before the game starts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,12 +12,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 		static string path;
-
-		static PlayerPrefs()
-		{
-			string env = Environment.GetEnvironmentVariable("DEMONS_PREFS");
-			UseFile(string.IsNullOrEmpty(env) ? "player.prefs" : env);
-		}
 
 		// clears the prefs in memory and reads the file, if there is one
 		public static void UseFile(string file)

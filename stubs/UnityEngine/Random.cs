@@ -1,5 +1,5 @@
 // Part of the stand-in for the Unity engine: Random, with a fixed seed so that runs repeat.
-// For Engine.Reset (part A): call Random.ResetSeed() to put the generator back to its fixed default seed.
+// ResetSeed (called by Engine.Reset) puts the generator back to its fixed default seed.
 namespace UnityEngine
 {
 	public sealed class Random

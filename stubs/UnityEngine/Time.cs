@@ -11,7 +11,6 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float timeSinceLevelLoad { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static int frameCount { get; private set; }
 
 		public static float timeScale
 		{
@@ -37,7 +36,6 @@ namespace UnityEngine
 			time = 0f;
 			timeSinceLevelLoad = 0f;
 			realtimeSinceStartup = 0f;
-			frameCount = 0;
 		}
 
 		// the first frame is at time 0; each later one a frame step further
@@ -52,7 +50,6 @@ namespace UnityEngine
 			}
 			running = true;
 			smoothDeltaTime = smoothDeltaTime * 0.8f + deltaTime * 0.2f;
-			frameCount++;
 		}
 	}
 }

@@ -5,17 +5,13 @@ namespace UnityEngine
 	{
 		public int fingerId;
 		public Vector2 position;
-		public Vector2 deltaPosition;
 		public TouchPhase phase;
-		public int tapCount;
 
 		public Touch(int fingerId, Vector2 position, TouchPhase phase)
 		{
 			this.fingerId = fingerId;
 			this.position = position;
 			this.phase = phase;
-			deltaPosition = Vector2.zero;
-			tapCount = 1;
 		}
 	}
 }

@@ -5,7 +5,7 @@ using Xunit;
 
 public class EnemyTests
 {
-	// J14: each demon, spawned as a wave's spawner does, goes through its states to its attack and dies under taps;
+	// Each demon, spawned as a wave's spawner does, goes through its states to its attack and dies under taps;
 	// the boss shows its shield on the boss bar, then its health, down to none
 	[Fact]
 	public void EveryDemonAttacksAndDies()

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Between sessions (J18-J23): tasks and rank, store, revive, offer, results, and the purchases of the full version.
+// Between sessions: tasks and rank, store, revive, offer, results, and the purchases of the full version.
 public class MetaTests
 {
 	// taps the demons in turn (or the bonuses first), one a frame, for that many seconds; revives when it can

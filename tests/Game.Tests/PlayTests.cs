@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // A session played through the scene: waves, taps and slices at the demons, charge and combos, fatality, hurt and
-// death, drops, pause (J8-J13, J15); then the rules they rest on.
+// death, drops, pause; then the rules they rest on.
 public class PlayTests
 {
 	#region session helpers

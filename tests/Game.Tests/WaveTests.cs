@@ -4,7 +4,7 @@ using Xunit;
 
 public class WaveTests
 {
-	// J24: a new profile's first wave is the lesson (message, dialog, tap tutorial), done once; later the boss comes
+	// A new profile's first wave is the lesson (message, dialog, tap tutorial), done once; later the boss comes
 	[Fact]
 	public void ScriptedWavesRunForANewProfile()
 	{
