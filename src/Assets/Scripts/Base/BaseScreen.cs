@@ -65,6 +65,7 @@ public class BaseScreen : BaseEvent
 			}
 			else {
 				isTouch = true;
+				touchedTopElement = null;
 				
 				float resDist = 20000f;
 				touchedElement = (rootElement == null) ? null : rootElement.ClickElement(touchPos, ref resDist, null);
@@ -79,6 +80,7 @@ public class BaseScreen : BaseEvent
 						touchedElement = rootElement.ClickElement(touchPos, ref resDist, touchedTopElement);
 						
 						if (touchedElement == null) {
+							touchedTopElement.underTransparent = null;
 							touchedElement = touchedTopElement;
 							touchedTopElement = null;
 						}
