@@ -214,7 +214,7 @@ public class EffectManager : MonoBehaviour
 					e.timeout = -1;
 				}
 			}
-			else if (e.sys != null)
+			else if (e.sys != null && e.delay <= 0)
 			{
 				if (e.realtime)
 				{
