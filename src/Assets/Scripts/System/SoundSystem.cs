@@ -262,6 +262,9 @@ public class SoundSystem : MonoBehaviour {
 
 		public bool IsDisable(AudioClip clip) {
 			if (!isCooldown) {
+				if (IsHaveClip(clip)) {
+					timeout = cooldown;
+				}
 				return false;
 			}
 			return IsHaveClip(clip);
