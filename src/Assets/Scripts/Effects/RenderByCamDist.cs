@@ -33,7 +33,7 @@ public class RenderByCamDist : MonoBehaviour
 	{
 		Vector3 dir = myPos - refCamTransform.position;
 		float dist2 = dir.x * dir.x + dir.z * dir.z;
-		bool val = (dist2 > dist2pow);
+		bool val = (dist2 <= dist2pow);
 		if (val != isEnableRender)
 		{
 			isEnableRender = val;
