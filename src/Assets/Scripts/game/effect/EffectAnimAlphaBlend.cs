@@ -91,7 +91,8 @@ public class EffectAnimAlphaBlend : EffectEntity
 
     public void SetMaxAlpha()
     {
-        SetAlpha(maxAlpha);
+        if (materials != null)
+            SetAlpha(maxAlpha);
     }
 
     void SetAlpha(float alpha)
@@ -100,11 +101,11 @@ public class EffectAnimAlphaBlend : EffectEntity
         {
             if (m == null)
                 continue;
-            if (!m.HasProperty("_Color"))
+            if (!m.HasProperty(colorName))
                 continue;
             Color clr = m.GetColor(colorName);
             clr.a = alpha;
-            m.color = clr;
+            m.SetColor(colorName, clr);
         }
     }
 
