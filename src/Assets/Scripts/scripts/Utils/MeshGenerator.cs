@@ -70,6 +70,7 @@ public class MeshGenerator : MonoBehaviour {
 			pos = Vector3.Scale( vertices[i], size);
 		}
 		newMesh.vertices = vertices;
+		new MeshContainer( id, newMesh, ref rootMesh);
 
 		return newMesh;
 	}
