@@ -45,10 +45,9 @@ public class IntegerMask {
 
 		int result = Random.Range( min, max + 1 - numFreeBits);
 
-		if( IsMasked( result, mask)) {
-			result = max;
-			for( ; IsMasked( result, mask);)
-				result--;
+		for( n = min; n <= result; n++) {
+			if( IsMasked( n, mask))
+				result++;
 		}
 
 		return result;
