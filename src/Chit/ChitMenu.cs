@@ -282,7 +282,7 @@ public class ChitMenu : MonoBehaviour
         if (ChitButton("Next", 1, 3))
         {
             if (waveNum >= 9 + wavePrefNum)
-                waveNum                         = 1;
+                waveNum                         = 0;
             else
                 ++waveNum;
         }

@@ -492,7 +492,7 @@ public class SymbolBase : MonoBehaviour
             linesQty++;
         }
 
-        if (linesQty == 0)
+        if (linesQty == 0 || averageLength <= 0)
             return;
 
         averageLength /= (float)linesQty;

@@ -93,9 +93,9 @@ public class SymbolObject : MonoBehaviour
         if (refRender != null)
         {
             timeout = timeOut;
-            if (isFadeIn)
-                timeout += fadingTime;
             timeleft = timeOut;
+            if (isFadeIn)
+                timeleft += fadingTime;
             refRender.gameObject.active = true;
             SetAlpha(isFadeIn ? 0.0f : 1.0f);
         }

@@ -171,7 +171,8 @@ public class LightManager : MonoBehaviour
         /// </summary>
         public void OnLightOutside()
         {
-            StartLighting();
+            if (lights != null && lights.Length > 0)
+                StartLighting();
         }
     }
 
