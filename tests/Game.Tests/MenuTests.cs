@@ -103,6 +103,9 @@ public class MenuTests
 			Assert.Equal("ru", LocService.curLocalId);
 			Assert.NotEqual(english, MenuManager.instance.nodTitle.text);
 			Assert.Equal("ru", PlayerPrefs.GetString("localsId"));
+			// a language package whose strings hold a comment adds them all
+			LocService.instance.AddXmlAsset(new TextAsset("more", "<localization><strings><!-- more --><string id=\"More\" en=\"More\" ru=\"Ещё\"/></strings></localization>"));
+			Assert.Equal("Ещё", LocService.GetLocString("More"));
 
 			g.Start();
 			g.Wait(8);

@@ -33,6 +33,9 @@ public class LocService : MonoBehaviour {
 			
 			XmlNodeList  xmlStrings = xmlNodeList.Item(0).ChildNodes;
 			foreach( XmlNode el in xmlStrings) {
+				if( el.Attributes == null)
+					continue;
+				
 				XmlNode xmlNode = el.Attributes.GetNamedItem( "id");
 				if( xmlNode == null)
 					continue;
@@ -47,7 +50,7 @@ public class LocService : MonoBehaviour {
 					continue;
 				
 				string xmlValue = xmlNode.Value;
-				strings.Add( strId, xmlValue.Replace( "\\n", "\n"));
+				strings[ strId] = xmlValue.Replace( "\\n", "\n");
 			}
 		}
 	}
@@ -80,7 +83,7 @@ public class LocService : MonoBehaviour {
 	
 	string GetDefaultLanguage() {
 		string prefLanguage = PlayerPrefs.GetString( "localsId");
-		if( !string.IsNullOrEmpty( prefLanguage) && locals.ContainsKey( prefLanguage))
+		if( !string.IsNullOrEmpty( prefLanguage) && locals != null && locals.ContainsKey( prefLanguage))
 			return prefLanguage;
 
 		string defLanguage = null;
@@ -96,7 +99,7 @@ public class LocService : MonoBehaviour {
 			break;
 		}
 
-		if( !string.IsNullOrEmpty( defLanguage) && locals.ContainsKey( defLanguage))
+		if( !string.IsNullOrEmpty( defLanguage) && locals != null && locals.ContainsKey( defLanguage))
 			return defLanguage;
 
 
@@ -127,7 +130,7 @@ public class LocService : MonoBehaviour {
 
 
 	public void LoadLocal( string locId) {
-		if( !locals.ContainsKey( locId)) {
+		if( locals == null || !locals.ContainsKey( locId)) {
 			Debug.LogWarning( Time.time +": id ("+locId +") have not contains in locals list. Use default local "+defaultLoc);
 			locId = defaultLoc;
 		}
@@ -211,7 +214,7 @@ public class LocService : MonoBehaviour {
 	
 	//-------------------------------
 	public static string GetLocString( string strId) {
-		if( !strings.ContainsKey( strId)) {
+		if( strings == null || !strings.ContainsKey( strId)) {
 			Debug.LogWarning( Time.time + ": String \""+strId+"\" is not localized");
 			return strId;
 		}
@@ -250,7 +253,7 @@ public class LocService : MonoBehaviour {
 		
 	//------------
 	public static string GetNextLang( string id) {
-		if( locals.Keys.Count < 1)
+		if( locals == null || locals.Keys.Count < 1)
 			return id;
 		
 		bool markIsNext = false;
