@@ -65,6 +65,13 @@ public class MenuTests
 			g.Wait(0.1f);
 			Assert.Null(PromptDialog.instance.rootDialog);
 			Assert.False(Engine.quitRequested);
+			// a dialog without a title shows its message alone
+			PromptDialog.Launch(null, "Saved", PromptDialog.EMode.Ok, -1, null);
+			g.Wait(0.1f);
+			Assert.False(PromptDialog.instance.refTitleText.gameObject.active);
+			Assert.Equal("Saved", PromptDialog.instance.refMessageText.text);
+			g.Tap("ok");
+			Assert.Null(PromptDialog.instance.rootDialog);
 
 			g.host.Key(PluginDeviceKey.eDeviceKeyDown.kBack);
 			g.Wait(0.1f);

@@ -117,8 +117,8 @@ public class PromptDialog : BaseScreen {
 			PromptDialog.instance.refOkButton.gameObject.SetActiveRecursively(false);			
 			PromptDialog.instance.refNoButton.gameObject.SetActiveRecursively(false);
 			PromptDialog.instance.refCancelButton.gameObject.SetActiveRecursively(false);
-		    if(finCond == EFinishing.noSkiping && PromptDialog.instance.refCloseButton != null) 
-				PromptDialog.instance.refCloseButton.SetActiveRecursively(false);
+		    if(PromptDialog.instance.refCloseButton != null) 
+				PromptDialog.instance.refCloseButton.SetActiveRecursively(finCond != EFinishing.noSkiping);
 			
 			switch(curMode)
 			{
@@ -212,7 +212,7 @@ public class PromptDialog : BaseScreen {
 		}
 
 		DialogInstance cd = new DialogInstance(instance.lastDialogId++, eventer, timeout, mode, finishCondition,
-		                                       title.Replace("#", "\n"), msg.Replace("#", "\n"));
+		                                       title == null ? null : title.Replace("#", "\n"), msg == null ? null : msg.Replace("#", "\n"));
 		cd.Launch();
 		
 		return cd.dialogId;
