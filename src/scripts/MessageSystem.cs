@@ -143,19 +143,16 @@ public class MessageImage : MonoBehaviour
 				refText.transform.eulerAngles = angle;
 			}
 		}
-		if (! gameObject.active)
+		gameObject.SetActiveRecursively( true );
+		if (refText != null && string.IsNullOrEmpty(refText.text))
 		{
-			gameObject.SetActiveRecursively( true );
-			if (refText != null && string.IsNullOrEmpty(refText.text))
+			refText.gameObject.active = false;
+		}
+		if (refRender != null)
+		{
+			if (refRender.material == null || refRender.material.mainTexture == null)
 			{
-				refText.gameObject.active = false;
-			}
-			if (refRender != null)
-			{
-				if (refRender.material == null || refRender.material.mainTexture == null)
-				{
-					refRender.gameObject.active = false;
-				}
+				refRender.gameObject.active = false;
 			}
 		}
 		

@@ -402,6 +402,23 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void AMessageLaunchedWhileTheLastIsUpShowsItsOwnParts()
+	{
+		using (TestGame g = Session())
+		{
+			// the multi kill as a stamp without text, then a combo's text while the stamp is up
+			MessageImage msg = MessageSystem.instance.msgImage;
+			MessageSystem.instance.msgBackMultiKill = new Texture2D();
+			MessageSystem.instance.LaunchMessage(null, MessageSystem.eMessage.kill);
+			Assert.False(msg.refText.gameObject.active);
+			g.Wait(0.1f);
+			MessageSystem.instance.LaunchMessage(null, MessageSystem.eMessage.combo);
+			Assert.True(msg.refText.gameObject.active);
+			Assert.Equal(LocService.GetLocString("Combo!"), msg.Text);
+		}
+	}
+
+	[Fact]
 	public void ShufflingTheWavesSpawnListKeepsEveryKind()
 	{
 		for (int run = 0; run < 100; run++)
