@@ -261,7 +261,7 @@ public class MagicManager : MonoBehaviour
                 return;
             Vector3 targetSceernPos = GuiManager.instance.magicLine == null ? Vector3.zero : GuiManager.instance.magicLine.GetSpellPos(spellId);
             float radius = bonus.radius;
-            FlyIcon.CreateInstance(ExorcCamera.instance.refDefaultCamera, bonus.transform.position, radius, targetSceernPos, flyIconSize, GetMaterial(spellId), GuiManager.instance.magicLine.magicBonusAdd, (int)spellId);
+            FlyIcon.CreateInstance(ExorcCamera.instance.refDefaultCamera, bonus.transform.position, radius, targetSceernPos, flyIconSize, GetMaterial(spellId), GuiManager.instance.magicLine == null ? null : GuiManager.instance.magicLine.magicBonusAdd, (int)spellId);
         }
     };
 
