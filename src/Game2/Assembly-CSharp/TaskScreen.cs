@@ -70,7 +70,7 @@ public class TaskScreen : BaseScreen
         {
             for (int i = 0; i < stamps.Length; ++i)
             {
-                if (stamps[i] != null)
+                if (stamps[i] != null && stamps[i].stamp != null)
                 {
                     stamps[i].stamp.ForceReset();
                 }
@@ -98,7 +98,7 @@ public class TaskScreen : BaseScreen
         }
         taskMode = isComplete?eMode.needChange:eMode.common;
 
-        if (isComplete && stampReward!=null)
+        if (isComplete && stampReward!=null && stampReward.stamp != null)
         {
             stampReward.Start();
         }
@@ -124,7 +124,7 @@ public class TaskScreen : BaseScreen
                 taskName[i].renderer.material.color = isComplete?completeTaskColor:incompleteTaskColor;
             }
 
-            if (stamps[i] != null)
+            if (stamps[i] != null && stamps[i].stamp != null)
             {
                 if (isComplete)
                 {
@@ -140,7 +140,7 @@ public class TaskScreen : BaseScreen
             }
         }
 
-        for (int i = 0; i < panels.Length; ++i)
+        for (int i = 0; panels != null && i < panels.Length; ++i)
         {
             panels[i].Start();
             if ((i>=1) && (i<=3) && panels[i].panel != null && panels[i].panel.root != null)
@@ -156,7 +156,7 @@ public class TaskScreen : BaseScreen
         {
             for (int i = 0; i < stamps.Length; ++i)
             {
-                if (stamps[i] != null)
+                if (stamps[i] != null && stamps[i].stamp != null)
                 {
                     stamps[i].stamp.ForceReset();
                 }
@@ -182,7 +182,7 @@ public class TaskScreen : BaseScreen
                     {
                         for (int i = 0; i < stamps.Length; ++i)
                         {
-                            if (stamps[i] != null)
+                            if (stamps[i] != null && stamps[i].stamp != null)
                             {
                                 stamps[i].Update();
                             }
@@ -198,7 +198,7 @@ public class TaskScreen : BaseScreen
                             }
                         }
                     }
-                    if (stampReward != null)
+                    if (stampReward != null && stampReward.stamp != null)
                     {
                         stampReward.Update();
                     }
@@ -352,7 +352,7 @@ public class TaskScreen : BaseScreen
             }
         }
 
-        if (newRankFx.prefab != null)
+        if (newRankFx.prefab != null && rankText != null)
         {
             EffectManager.instance.CreateEffect(newRankFx, rankText.transform.position + newRankFxOffset, Vector3.forward);
         }
