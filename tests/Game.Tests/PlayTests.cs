@@ -147,6 +147,19 @@ public class PlayTests
 		}
 	}
 
+	// an end of the wave that comes before the wave is ready is sent again till it is
+	[Fact]
+	public void AWaveEndBeforeTheWaveIsReadyComesWhenItIs()
+	{
+		using (TestGame g = Session())
+		{
+			g.Wait(Engine.frameTime);
+			Assert.Equal(WaveGenerator.eWaveState.creation, WaveGenerator.instance.State);
+			MainEventProcessor.instance.ResendEvent(eBaseEventType.waveDestroy, null, WaveGenerator.instance, 0);
+			Assert.True(WaitFor(g, delegate { return WaveGenerator.instance.State == WaveGenerator.eWaveState.destroy; }, 10));
+		}
+	}
+
 	[Fact]
 	public void TapHitsHoldRepeatsAndASliceThroughTwoKillsIsAMultiKill()
 	{

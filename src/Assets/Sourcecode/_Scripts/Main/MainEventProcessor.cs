@@ -65,6 +65,10 @@ public class MainEventProcessor : BaseEvent {
             ResendingEvent prevE = null;
             for (ResendingEvent e = rootList; e != null; e = e.next) {
                 if (e.UpdateEvent()) {
+                    // events queued by the listener were put before e
+                    for (ResendingEvent q = rootList; q != e; q = q.next) {
+                        prevE = q;
+                    }
                     if (prevE == null) {
                         rootList = e.next;
                     } else {
