@@ -46,6 +46,23 @@ public class WaveTests
 		}
 	}
 
+	// a skip while a text shows ends the dialog there: no next text, the pig comes
+	[Fact]
+	public void SkippedDialogEndsAtOnce()
+	{
+		using (TestGame g = new TestGame())
+		{
+			g.Wait(8);
+			g.Tap("play");
+			Assert.True(Until(g, 15, delegate { return Shows("Hear me, exorcist! The demons have come for your soul."); }));
+			DialogGui.instance.State = DialogGui.EState.skip;
+			g.host.Wait(Engine.frameTime);
+			Assert.False(Shows("Tap them and slice them, or they will tear you apart."));
+			Assert.Equal(DialogGui.EState.inactive, DialogGui.instance.State);
+			Assert.True(Until(g, 10, delegate { return Shows("Tap the demon!"); }));
+		}
+	}
+
 	// each scripted wave waits for its conditions: enemy level, the waves done before, the upgrade; none comes twice
 	[Fact]
 	public void LaunchConditionsPickTheScriptedWave()

@@ -178,6 +178,7 @@ public class DialogScene : MonoBehaviour
 
 		if (timeScaleId != -1) {
 			Timer.instance.DelTimeScale(timeScaleId);
+			timeScaleId = -1;
 		}
 		if (timePaused) {
 			timeScaleId = Timer.instance.AddTimeScale(0, -1, 0.0f);
@@ -260,7 +261,7 @@ public class DialogScene : MonoBehaviour
 			switch (nodes[curNodeIndex].modelAction) {
 				case eModelAction.launch:
 					curModelIndex = ParamAsInt(0);
-					if (curModelIndex >= 0 && curModelIndex < curModels.Length) {
+					if (curModelIndex >= 0 && curModelIndex < curModels.Length && curModels[curModelIndex] != null) {
 						curModels[curModelIndex].Launch();
 					} else {
 						curModelIndex = -1;
@@ -276,7 +277,7 @@ public class DialogScene : MonoBehaviour
 					break;
 				case eModelAction.changeAni:
 					curModelIndex = ParamAsInt(0);
-					if (curModelIndex >= 0 && curModelIndex < curModels.Length) {
+					if (curModelIndex >= 0 && curModelIndex < curModels.Length && curModels[curModelIndex] != null) {
 						curAniName = ParamAsString();
 						if (!string.IsNullOrEmpty(curAniName)) {
 							curModels[curModelIndex].PlayAnimation(curAniName);
@@ -331,6 +332,7 @@ public class DialogScene : MonoBehaviour
 			case eDialogAction.launchPlayerAni:
 				int playAniInd = ParamAsInt(0);
 				if (playAniInd >= 0 && playerAnims != null && playAniInd < playerAnims.Length) {
+					RemovePlayerAnim();
 					curPlayerAnim = (PlayerAnimController)Instantiate(playerAnims[playAniInd], Vector3.zero, Quaternion.identity);
 					if (curPlayerAnim != null) {
 						curPlayerAnim.Launch();
@@ -492,6 +494,7 @@ public class DialogScene : MonoBehaviour
 					dlgActFinished = (DialogGui.instance.State != DialogGui.EState.show);
 					if (DialogGui.instance.State == DialogGui.EState.skip) {
 						StopDialog();
+						return;
 					}
 					if (autoHideDialogNode && dlgActFinished) {
 						DialogGui.instance.State = DialogGui.EState.hide;
@@ -515,6 +518,8 @@ public class DialogScene : MonoBehaviour
 				case eDialogAction.launchPlayerAni:
 					if (curPlayerAnim != null) {
 						dlgActFinished = curPlayerAnim.IsDialogContinue;
+					} else {
+						dlgActFinished = true;
 					}
 					break;
 				case eDialogAction.startAndWaitLogic:
