@@ -36,6 +36,11 @@ public class WaveTests
 			Assert.Equal(3, WaveGenerator.instance.curWaveNum);
 			Assert.True(Fight(g, 90, delegate { return Shows("Strike his sword as he attacks!"); }));
 			Assert.Equal(BaseEnemy.EnemyState.attack, EnemesManager.instance.FindEnemyById(BaseEnemy.eEnemyID.nesferatu, null).State);
+			// the boss lesson over, the camera no longer follows him
+			LCameraModifier follow = (LCameraModifier)UnityEngine.Object.FindSceneObjectsOfType(typeof(LCameraModifier))[0];
+			int mods = CameraMoveControl.instance.modifiers.Length;
+			Assert.True(Fight(g, 30, delegate { return follow.curState == LLogicItem.eState.end; }));
+			Assert.Equal(mods - 1, CameraMoveControl.instance.modifiers.Length);
 
 			g.Start();
 			g.Wait(8);

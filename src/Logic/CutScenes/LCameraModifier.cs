@@ -212,7 +212,7 @@ public class LCameraModifier : LLogicItem
     //==============================================================
     private void FinishModifier()
     {
-        
+        ReleaseModificators();
         if(pipes.finish != null) 
         {     
             pipes.finish.InEvent(eLogicEventType.finish, this);
