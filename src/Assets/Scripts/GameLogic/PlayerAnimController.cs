@@ -113,6 +113,7 @@ public class PlayerAnimController : MonoBehaviour
 				tiedInstances[i].timeleft = tiedObjects[i].delay;
 				if (tiedInstances[i].timeleft <= 0.0f) {
 					tiedInstances[i].refObj = CreateTiedObj(tiedObjects[i]);
+					tiedInstances[i].timeleft = (tiedInstances[i].refObj != null) ? tiedObjects[i].timeout : -1;
 				}
 			}
 		}
