@@ -69,7 +69,7 @@ public class LSpawnerDelay : MonoBehaviour
 							isEnableSpawn = false;
 						} else {
 							item.refEnemy = item.checkSpawner.GetEnemy(0);
-							isEnableSpawn = ( item.refEnemy == null );
+							isEnableSpawn = isEnableSpawn && ( item.refEnemy == null );
 
 							if ( ( isEnableSpawn ) && ( item.checkSpawner.curState == LLogicItem.eState.processed ) )
 							{
