@@ -485,7 +485,7 @@ public class TutorScene : MonoBehaviour, TouchController.IHitProxy
 		{
 			foreach( TiedObject go in tiedObjects )
 			{
-				if( go == null ) continue;
+				if( go == null || go.refObj == null ) continue;
 				go.refObj.active = false;
 			}
 		}
@@ -493,7 +493,7 @@ public class TutorScene : MonoBehaviour, TouchController.IHitProxy
 		{
 			foreach( TiedProgress go in tiedProgress )
 			{
-				if( go == null ) continue;
+				if( go == null || go.refObj == null ) continue;
 				go.refObj.active = false;
 			}
 		}
@@ -736,6 +736,7 @@ public class TutorScene : MonoBehaviour, TouchController.IHitProxy
 			if( string.IsNullOrEmpty(tutorModel.aniName) )
 			{
 				refModel.Play();
+				tutorModel.aniName = refModel.clip.name;
 			}
 			else
 			{
