@@ -19,7 +19,7 @@ public class LWaveMessanger : LLogicItem
 	{
 		ToState(eState.processed);
         
-        if (!string.IsNullOrEmpty(msgStr) && !string.IsNullOrEmpty(msgParam) &&
+        if (!string.IsNullOrEmpty(msgStr) &&
             string.Compare(msgStr, "Wave index") == 0)
         {
             msgParam = string.Empty + WaveGenerator.instance.curWaveNum;
@@ -46,7 +46,10 @@ public class LWaveMessanger : LLogicItem
             Launch();
             break;
         case eLogicEventType.finish:
-            FinishMessanger();
+            if (curState == eState.processed)
+            {
+                FinishMessanger();
+            }
             break;
         }
 	}
