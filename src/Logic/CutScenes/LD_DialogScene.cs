@@ -84,6 +84,7 @@ public class LDialogScene : LLogicItem
                 break;
             
             case eLogicEventType.finish:
+                if(curState == eState.processed || curState == eState.delay)
                     FinishDialog();
             break;
         }

@@ -244,7 +244,11 @@ public class LEnemySpawner : LLogicItem
             }
         }
 
-        Debug.LogWarning(Time.time + ": Enemy "+  enemyCode  + " cant add to list of enemes for overflow list capacity " + list.Length);
+        // full: the list grows
+        int n = list.Length;
+        Array.Resize(ref list, n * 2);
+        for(int i = n; i < list.Length; i++) list[i] = -1;
+        list[n] = enemyCode;
     }
 
     //-----------------------------------------------------------------------------

@@ -28,7 +28,7 @@ public class LTiedTrail : LLogicItem
 		}
 
 		tiedTrail.tiedTo = tieToObject.transform;
-		tiedTrail.offset = Vector3.zero;
+		tiedTrail.offset = tieOffset;
 		tiedTrail.refCam = ExorcCamera.instance.interfaceCamera;
 
 		tiedTrail.trailTemplateIndex = trailTemplateIndex;
