@@ -110,6 +110,16 @@ public class EnemyTests
 			Assert.Equal(1f, body.color.a);
 			Assert.True(WaitFor(g, 3, delegate { return boss.State == BaseEnemy.EnemyState.ambush; }));
 			Assert.Equal(0f, body.color.a);
+			EnemesManager.instance.ReleaseAllEnemes();
+			g.Wait(0.5f);
+
+			// a hit on its shield as it comes puts the boss in its block, which lets out one bat after a second
+			boss = Spawn(BaseEnemy.eEnemyID.nesferatu);
+			Assert.True(WaitFor(g, 20, delegate { return boss.State == BaseEnemy.EnemyState.coming; }));
+			TapAt(g, boss);
+			Assert.Equal(BaseEnemy.EnemyState.block, boss.State);
+			g.Wait(1.5f);
+			Assert.Equal(1, EnemesManager.instance.GetLiveEnemesQuantity(BaseEnemy.eEnemyID.bat));
 		}
 	}
 

@@ -126,7 +126,10 @@ public class NesferatuEnemy: BossEnemy
 				actionDelay.timeout=-1;
 			
 			if(!bossAsCommon && actionDelay.timeout<0)
+			{
 				EnemesManager.instance.SpawnMonster(eEnemyID.bat, Vector3.zero, (BaseEnemy.SpecialParam[])null);
+				actionDelay.timeout=0;
+			}
 			break;
 		case EnemyState.death:
 		case EnemyState.deathContinue:
