@@ -186,7 +186,7 @@ public class FatalityMarker
 	//------------------------------------------------------------------------------------
 	public bool Update()
 		{
-		if (refEnemy != null)
+		if (refEnemy != null && curMod != eMode.hit)
 			{
 			if (EnemesManager.instance.IsHaveEnemy(refEnemy) == true)
 				{
