@@ -1438,7 +1438,7 @@ public class BaseEnemy
 		switch(paramId)
 		{
 		case ESpecParamId.health:
-			hits.health = float.Parse(paramValue);
+			hits.health = float.Parse(paramValue, System.Globalization.CultureInfo.InvariantCulture);
 			hits.Hp = hits.health;
 			break;
 		}

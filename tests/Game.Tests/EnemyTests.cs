@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -89,6 +90,27 @@ public class EnemyTests
 			Assert.Equal(health - 1, PlayerController.instance.health.cur);
 			Assert.Equal(10f - 0.01f, pinhead.hits.Hp, 3);
 			Assert.Equal(BaseEnemy.EnemyState.block, pinhead.State);
+			EnemesManager.instance.ReleaseAllEnemes();
+			g.Wait(0.5f);
+
+			// the level's block idle time for it, read the same on a device that writes 0,5
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				BaseEnemy.SpecialParam idle = new BaseEnemy.SpecialParam();
+				idle.paramId = BaseEnemy.ESpecParamId.blockIdleTime;
+				idle.paramValue = "0.5";
+				pinhead = EnemesManager.instance.GetEnemy(EnemesManager.instance.SpawnMonster(BaseEnemy.eEnemyID.pinhead, new Vector3(0, 0, 1200), new BaseEnemy.SpecialParam[] { idle }));
+				Assert.True(WaitFor(g, 20, delegate { return pinhead.ani.CurrentClipName == "hairs_idle"; }));
+				float start = Time.time;
+				Assert.True(WaitFor(g, 3, delegate { return pinhead.ani.CurrentClipName != "hairs_idle"; }));
+				Assert.Equal(0.5f, Time.time - start, 1);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 			EnemesManager.instance.ReleaseAllEnemes();
 
 			BaseEnemy necrophage = Spawn(BaseEnemy.eEnemyID.necrophage);

@@ -401,7 +401,7 @@ public class PinheadEnemy : BaseEnemy
 			if(string.IsNullOrEmpty(paramValue))
 				blockIdleTimeout = -1f;
 			else
-				blockIdleTimeout = float.Parse(paramValue);
+				blockIdleTimeout = float.Parse(paramValue, System.Globalization.CultureInfo.InvariantCulture);
 		}break;
 		}
 	}

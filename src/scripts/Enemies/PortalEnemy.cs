@@ -229,7 +229,7 @@ public class PortalEnemy : BaseEnemy
 			}
 		case ESpecParamId.delay:
 			{
-				spawnDelay	= float.Parse(paramValue);
+				spawnDelay	= float.Parse(paramValue, System.Globalization.CultureInfo.InvariantCulture);
 				break;
 			}
 		case ESpecParamId.behaviourType:

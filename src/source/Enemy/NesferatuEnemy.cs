@@ -761,7 +761,7 @@ public class NesferatuEnemy: BossEnemy
 		switch(paramId)
 		{
 		case ESpecParamId.shieldPower:
-			shieldPowerMax=float.Parse(paramValue);
+			shieldPowerMax=float.Parse(paramValue, System.Globalization.CultureInfo.InvariantCulture);
 			break;
 		case ESpecParamId.attackPoint:
 			string[] tokens=paramValue.Split(new char[]{','});
