@@ -239,7 +239,7 @@ public class MovementBehaviour : MonoBehaviour
 							myTransform.localRotation = startLocRotate;
 						}	// if
 
-						myTransform.position = end;
+						myTransform.position = Vector3.Lerp(end, start, forTargetDist / distanceMax);
 						SetState(EState.standing);
 					}
 					else
@@ -454,6 +454,7 @@ public class MovementBehaviour : MonoBehaviour
 			case EState.animatedToTarget:
 				if (trackAnim != null)
 					trackAnim.Stop();
+				pausedTrackPos = -1f;
 				break;
 		}
 	}
@@ -725,7 +726,7 @@ public class MovementBehaviour : MonoBehaviour
 				trackAnim.Stop();
 			}	// if
 		}
-		else
+		else if (pausedTrackPos >= 0f)
 		{
 			trackAnim.Play(trackName);
 			trackAnim[trackName].time = pausedTrackPos;
