@@ -89,7 +89,7 @@ public class Rocket : MonoBehaviour {
 			if( refAni != null && refAni["explode"] != null ) {
 				refAni.Play("explode");
 			}
-			else {
+			else if( refAni != null ) {
 				refAni.Stop();
 			}
 			MakeDamage();
@@ -111,7 +111,7 @@ public class Rocket : MonoBehaviour {
 	void Update() {
 		switch( curState ) {
 		case EState.explode:
-			if( refAni.isPlaying == false ) {
+			if( refAni == null || refAni.isPlaying == false ) {
 				SetState(EState.inactive);
 				Destroy(this.gameObject);
 			}
