@@ -74,12 +74,12 @@ public class AnimToPhysic
                 {
                     if (refAni == null || !refAni.isPlaying)
                     {
-                        float temp_frame_time = refAni[aniName].length - aniHookTime;
+                        float temp_frame_time = refAni == null ? 0f : refAni[aniName].length - aniHookTime;
                         if (temp_frame_time > .01f)
                         {
                             temp_frame_time = 1f / temp_frame_time;
                         }
-                        else
+                        else if (refAni != null)
                         {
                             temp_frame_time = 1f / .01f;
                         }
@@ -141,6 +141,8 @@ public class AnimToPhysic
                     if (string.IsNullOrEmpty(aniName))
                     {
                         refAni.Play();
+                        if (refAni.clip != null)
+                            aniName = refAni.clip.name;
                     }
                     else
                     {
