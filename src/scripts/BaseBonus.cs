@@ -67,6 +67,11 @@ public class BaseBonus : TouchEntitySphere
 				
 		bonusObj.transform.parent = BonusManager.instance.transform;
 		BaseBonus bonus = bonusObj.GetComponent<BaseBonus>();
+		if (bonus == null)
+		{
+			bonus = bonusObj.AddComponent<BaseBonus>();
+			bonus.bonusType = bonusId;
+		}
 		bonus.takedParam = takedParam;
 		
 		bonus.StartSetup();
