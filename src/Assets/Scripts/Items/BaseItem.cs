@@ -88,16 +88,16 @@ public class BaseItem : MonoBehaviour {
 		BaseItem addItem = go.GetComponent<BaseItem>();
 		if (addItem == null) {
 			addItem = go.AddComponent<BaseItem>();
-			// Попробуем вытащить Renderer.
-			SkinnedMeshRenderer smr = go.GetComponentInChildren<SkinnedMeshRenderer>();
-			if (smr != null) {
-				// Выключается для невидимых в камере, нам он нужен.
-				smr.updateWhenOffscreen = true;
-				addItem.refItemRender = smr;
-			}	// if
-			if (addItem.refItemRender == null) {
-				addItem.refItemRender = go.GetComponentInChildren<Renderer>();
-			}	// if
+		}	// if
+		// Попробуем вытащить Renderer.
+		SkinnedMeshRenderer smr = go.GetComponentInChildren<SkinnedMeshRenderer>();
+		if (smr != null) {
+			// Выключается для невидимых в камере, нам он нужен.
+			smr.updateWhenOffscreen = true;
+			addItem.refItemRender = smr;
+		}	// if
+		if (addItem.refItemRender == null) {
+			addItem.refItemRender = go.GetComponentInChildren<Renderer>();
 		}	// if
 
 		if (hostTransform != null) {
@@ -117,8 +117,8 @@ public class BaseItem : MonoBehaviour {
 		}	// if
 		GameUtils.SetupAnimation(addItem.refItemAni);
 
-		addItem.refHostAni = hostTransform.GetComponent<Animation>();
-		if (addItem.refHostAni == null) {
+		addItem.refHostAni = (hostTransform == null) ? null : hostTransform.GetComponent<Animation>();
+		if (addItem.refHostAni == null && hostTransform != null) {
 			// Попробуем найти аниматор в компонентах хоста.
 			addItem.refHostAni = hostTransform.GetComponentInChildren<Animation>();
 		}	// if
@@ -128,8 +128,10 @@ public class BaseItem : MonoBehaviour {
 		} else {
 			addItem.refTieBone = null;
 			addItem.refItemTransform.parent = ItemManager.instance.transform;
-			addItem.refItemTransform.rotation = hostTransform.rotation;
-			addItem.refItemTransform.position = hostTransform.position;
+			if (hostTransform != null) {
+				addItem.refItemTransform.rotation = hostTransform.rotation;
+				addItem.refItemTransform.position = hostTransform.position;
+			}	// if
 		}	// if
 
 		return addItem;
