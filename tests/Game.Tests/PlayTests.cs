@@ -272,6 +272,7 @@ public class PlayTests
 	{
 		using (TestGame g = Session())
 		{
+			BonusManager.instance.moneyBonusModel.GetComponent<BaseBonus>().jumpFactor = 0.5f;
 			SliceTwoPigs(g);
 			BaseBonus gem = null;
 			Assert.True(WaitFor(g, delegate
@@ -283,8 +284,13 @@ public class PlayTests
 				}
 				return gem != null;
 			}, 2));
-			// it falls to the ground, then lies there
+			// it falls to the ground, bounces on the way it fell, then lies there
+			Vector3 from = gem.transform.position;
 			Assert.True(WaitFor(g, delegate { return gem.transform.position.y <= gem.groundHeight; }, 5));
+			Vector3 landed = gem.transform.position;
+			g.Wait(2);
+			Assert.Equal(gem.groundHeight, gem.transform.position.y);
+			Assert.True(Vector3.Dot(landed - from, gem.transform.position - landed) > 0, "the bounce turns the gem back");
 			int gems = ProfileData.instance.GetIntData(ProfileData.eDataId.gemsQnt);
 			Vector3 p = Camera.main.WorldToScreenPoint(gem.transform.position);
 			g.host.Tap(p.x, p.y, Engine.frameTime);

@@ -36,7 +36,8 @@ public class DropPhysics {
 			if( Mathf.Abs( horSpeed) < minSpeedLimit) {
 				result = false;
 			} else {
-				speed *= -jumpFactor;
+				speed *= jumpFactor;
+				speed.y = -speed.y;
 			}
 		}
 		
