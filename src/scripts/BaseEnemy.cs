@@ -206,6 +206,7 @@ public class BaseEnemy
 			waitModelWithParticle = false;
 			waitEnemyQuantity = -1;
 		    waitEnemyDeath = -1;
+			waitEffectId = -1;
 			andAllConditions = true;
 			StateConditions p = nextByOrLogic;
 			while(p!=null) {
@@ -1296,6 +1297,7 @@ public class BaseEnemy
 				}
 				
 				if (prevHitEffect!=eff) hitEffectTimeout = -1.0f; // force 
+				prevHitEffect = eff;
 				if (eff == EffectManager.eEffectId.hitCrit) EffectManager.instance.CreateEffect(EffectManager.instance.fxCriticalPostFx, GetPos(), Vector3.forward);
 				HitEffectOnPos(hitPoint, eff);
 				Vector3 uPos = GetPos();
