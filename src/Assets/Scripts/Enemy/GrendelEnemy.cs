@@ -183,6 +183,8 @@ public class GrendelEnemy : BaseEnemy
                 Destroy(specBornModel.gameObject);
                 specBornModel = null;
                 GameUtils.ChangeModelMaterialTo(ModelAnim.gameObject, template.realMat);
+                Destroy(refMat);
+                refMat = null;
             }
         }
     }
