@@ -555,7 +555,8 @@ public class NesferatuEnemy: BossEnemy
 				aniName="shield_walk";
 			break;
 		case EnemyState.attack:
-			aniName="attack_p"+template.attackPoints[nAttackPoint].attackPrepareIndex;
+			if(attackPoints!=null)
+				aniName="attack_p"+template.attackPoints[nAttackPoint].attackPrepareIndex;
 			break;
 		case EnemyState.hide:
 			aniName="alarm";
@@ -661,7 +662,7 @@ public class NesferatuEnemy: BossEnemy
 		{
 			if(refPart.name==template.shieldBaseBone)
 				shieldParts[0]=refPart;
-			else
+			else if(nParts<shieldParts.Length)
 				shieldParts[nParts++]=refPart;
 		}
 		
