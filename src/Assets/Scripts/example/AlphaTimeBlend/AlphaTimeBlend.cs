@@ -16,7 +16,7 @@ public class AlphaTimeBlend : MonoBehaviour
             timeout = ani.clip.length;
             timemul = 1f / timeout;
         }
-        Renderer[] rens = ani.gameObject.GetComponentsInChildren<Renderer>();
+        Renderer[] rens = ani == null ? null : ani.gameObject.GetComponentsInChildren<Renderer>();
         if (rens != null && rens.Length > 0)
         {
             materials = new Material[rens.Length];
