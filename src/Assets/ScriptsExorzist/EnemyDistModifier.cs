@@ -21,6 +21,8 @@ public class EnemyDistModifier : DistToAniModifier
 		targetEnemy = targEnemy;
 		if(targetEnemy != null) {
 			targTransform = targetEnemy.ModelAnim.transform;
+		} else {
+			targTransform = null;
 		}
 	}
 }
