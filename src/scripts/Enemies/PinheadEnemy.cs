@@ -130,7 +130,7 @@ public class PinheadEnemy : BaseEnemy
 			{
 				attackMode	= false;
 				Transform	trHairs		= ModelAnim.transform.Find("Spikes");
-				Renderer	rHair	= (Renderer)trHairs.GetComponent<Renderer>();
+				Renderer	rHair	= trHairs.GetComponent<Renderer>();
 				if (blinkUpdater == null)
 				{
 					blinkUpdater	= new ColorBlinkerUpdated(rHair.material, template.colorBlinker);

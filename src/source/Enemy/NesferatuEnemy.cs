@@ -717,7 +717,7 @@ public class NesferatuEnemy: BossEnemy
 		else
 		{
 			GuiManager.instance.bossProgress.ProgressLayer=1;
-			GuiManager.instance.bossProgress.Progress=shieldPower/(float)shieldPowerMax;
+			GuiManager.instance.bossProgress.Progress=shieldPower/shieldPowerMax;
 		}
 	}
 	

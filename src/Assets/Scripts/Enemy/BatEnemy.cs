@@ -91,8 +91,8 @@ public class BatEnemy : BaseEnemy
         switch (State)
         {
             case EnemyState.coming: newState = EnemyState.alarm; break;
-            case EnemyState.pain: newState = (EnemyState)pushedState; break;
-            case EnemyState.kick: newState = (EnemyState)pushedState; break;
+            case EnemyState.pain: newState = pushedState; break;
+            case EnemyState.kick: newState = pushedState; break;
         }
         return newState;
     }

@@ -85,9 +85,9 @@ public class EnemesManager : MonoBehaviour
 	//for enemy wanna know its animation
 	public EnemyPrefab.GeometryDescribe GetGeometryDescribe(int enemyId)
 	{
-		if(enemes[(int)enemyId] == null)
+		if(enemes[enemyId] == null)
 			return null;
-		return enemes[(int)enemyId].geometry;
+		return enemes[enemyId].geometry;
 	}
 	
 	//-----------------------
