@@ -610,8 +610,7 @@ public class BaseEnemy
 		emptyGobj.transform.parent = EnemesManager.instance.transform;
 		emptyGobj.transform.localPosition = Vector3.zero;
 		
-		BaseEnemy refinst = null;
-		refinst = (BaseEnemy)emptyGobj.AddComponent(EnemesManager.instance.enemes[nDescriber].GetScriptClass());
+		BaseEnemy refinst = (BaseEnemy)emptyGobj.AddComponent(EnemesManager.instance.enemes[nDescriber].GetScriptClass());
 		if (refinst == null) {
 			TrackService.instance.FreeSpawn(spawnid);
 			Destroy(emptyGobj);
@@ -1227,9 +1226,8 @@ public class BaseEnemy
 		
 		Vector3 diffPos = enemyPos - touchPos;
 		float proj = Vector3.Dot(diffPos, dirSlide);
-		Vector3 proj2 = touchPos + dirSlide*proj;
 		slideDir = dirSlide;
-		return proj2;
+		return touchPos + dirSlide*proj;
 	}
 	
 	protected virtual void HitEffectOnPos(Vector3 effectPos, EffectManager.eEffectId effectId) {
