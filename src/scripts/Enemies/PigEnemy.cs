@@ -8,8 +8,7 @@ public class PigEnemy : BaseEnemy
 
 	public override void UpdMoving()
 	{
-		EnemyState st = base.State;
-		if (st == EnemyState.pain && !ani.IsPlaying)
+		if (base.State == EnemyState.pain && !ani.IsPlaying)
 		{
 			if (ani.CurrentClipName == "painRun")
 			{

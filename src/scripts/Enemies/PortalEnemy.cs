@@ -199,8 +199,7 @@ public class PortalEnemy : BaseEnemy
 		
 	protected override string GetAnimNameForState(EnemyState st)
 	{
-		string	ret	= null;
-		return	ret;
+		return	null;
 	}
 		
 	public override bool IsVulnerability()

@@ -103,8 +103,7 @@ public class NesferatuEnemy: BossEnemy
 					attackIndex=template.attackPoints[nAttackPoint].attacks[nAttackIndex].aniIndex;
 				ani.StartAnimation("attack_"+attackIndex);
 				
-				float dmgDelay=template.attackDamageDelay;
-				DefferedEvent anEvent=new DefferedEvent(dmgDelay, DefferedEvent.eType.playerAttack);
+				DefferedEvent anEvent=new DefferedEvent(template.attackDamageDelay, DefferedEvent.eType.playerAttack);
 				anEvent.AddToRoot(ref rootDefferedEvent);
 
 				stateConditions.waitAnim=true;
@@ -770,8 +769,7 @@ public class NesferatuEnemy: BossEnemy
 			nAttackIndexForce=(tokens==null || tokens.Length<=1) ? -1 : int.Parse(tokens[1]);
 			break;
 		case ESpecParamId.prepareForWave:
-			int waveNum=int.Parse(paramValue);
-			SetupForWave(waveNum);
+			SetupForWave(int.Parse(paramValue));
 			break;
 		}
 	}

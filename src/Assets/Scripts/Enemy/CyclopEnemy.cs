@@ -86,7 +86,6 @@ public class CyclopEnemy : BaseEnemy
 
     public override Transform GetInnerSpawnBone()
     {
-        Transform transform = ModelAnim.transform.Find(template.bornBone);
-        return transform;
+        return ModelAnim.transform.Find(template.bornBone);
     }
 }

@@ -117,8 +117,7 @@ public class GrendelEnemy : BaseEnemy
                     if (template.attackTimes != null)
                         foreach (var attackTime in template.attackTimes)
                         {
-                            float val = (float)attackTime;
-                            DefferedEvent d = new DefferedEvent(val, DefferedEvent.eType.playerAttack, 0); d.AddToRoot(ref rootDefferedEvent);
+                            DefferedEvent d = new DefferedEvent(attackTime, DefferedEvent.eType.playerAttack, 0); d.AddToRoot(ref rootDefferedEvent);
                         }
                 }
                 break;

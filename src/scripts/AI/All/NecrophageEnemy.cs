@@ -236,8 +236,7 @@ BaseEnemy.EnemyState BelchOrComing()
 
 public override Transform GetInnerSpawnBone()
 {
-    Transform tr = ModelAnim.transform.Find(template.bornBone);
-    return tr;
+    return ModelAnim.transform.Find(template.bornBone);
 }
 
 public override void MakePain(EnemyState painState)
