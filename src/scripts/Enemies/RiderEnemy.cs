@@ -45,7 +45,7 @@ public class RiderEnemy : BaseEnemy
 
 						EnemesManager.instance.SpawnMonster(eEnemyID.skull, projectile.transform.position, (BaseEnemy.SpecialParam[])null);
 						
-						if (EnemesManager.instance.enemyRoot.DescriberIndex == 4)
+						if (EnemesManager.instance.enemyRoot.EnemyId == eEnemyID.skull)
 						{
 							EnemesManager.instance.enemyRoot.movement.SetCorrectionCurve(template.projectileFlyCurve);
 						}

@@ -146,7 +146,7 @@ public class GrendelEnemy : BaseEnemy
                 {
                     if (!isFinished)
                     {
-                        BaseEnemy e = FindEnemyByIdAndState(null, (eEnemyID)DescriberIndex, EnemyState.attackPause);
+                        BaseEnemy e = FindEnemyByIdAndState(null, EnemyId, EnemyState.attackPause);
                         if (e != null)
                             e.ChangeState(EnemyState.attack);
                     }
