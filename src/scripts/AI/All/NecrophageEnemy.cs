@@ -327,7 +327,7 @@ public override void MakePain(EnemyState painState)
 
 string GetPainAniName()
 {
-    string n = null;
+    string animName = null;
 
     bool hideBody = false;
     switch (eState)
@@ -346,54 +346,54 @@ string GetPainAniName()
 
     if (hideBody)
     {
-        n = "painSit";
+        animName = "painSit";
     }
     else if (PlayerController.instance.slicePower.SliceIsPower)
     {
         if (Random.value < 0.5)
-            n = "painStr1";
+            animName = "painStr1";
         else
-            n = "painStr2";
+            animName = "painStr2";
     }
     else
     {
         if (Random.value < 0.5)
-            n = "pain";
+            animName = "pain";
         else
-            n = "pain2";
+            animName = "pain2";
     }
 
-    return n;
+    return animName;
 }
 
 protected override string GetAnimNameForState(BaseEnemy.EnemyState st)
 {
-    string n = base.GetAnimNameForState(st);
+    string animName = base.GetAnimNameForState(st);
 
     switch (st)
     {
         case EnemyState.pain:
-            n = GetPainAniName();
+            animName = GetPainAniName();
             break;
 
         case EnemyState.kick:
-            n = "kickout";
+            animName = "kickout";
             break;
 
         case EnemyState.attack:
-            n = isDeathAttack ? "attackD" : "attack";
+            animName = isDeathAttack ? "attackD" : "attack";
             break;
 
         case EnemyState.death:
-            n = "shortdeath";
+            animName = "shortdeath";
             break;
 
         case EnemyState.deathPrepare:
-            n = "death";
+            animName = "death";
             break;
     }
 
-    return n;
+    return animName;
 }
 
 public override void DoAfterDeath()
