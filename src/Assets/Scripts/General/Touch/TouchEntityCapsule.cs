@@ -10,8 +10,7 @@ public class TouchEntityCapsule : TouchEntityCollider
     {
         base.Awake();
         this.refTransform      = this.transform;
-        int length             = 1;
-        this.innerCollider     = new ICollider[length];
+        this.innerCollider     = new ICollider[1];
         this.innerCollider[0]  = new ColliderCapsule(Vector3.zero, Vector3.up, radius, height);
     }
 

@@ -8,8 +8,7 @@ public class TouchEntitySphere : TouchEntityCollider
     {
         base.Awake();
         this.refTransform      = this.transform;
-        int length             = 1;
-        this.innerCollider     = new ICollider[length];
+        this.innerCollider     = new ICollider[1];
         this.innerCollider[0]  = new ColliderSphere(Vector3.zero, radius);
     }
 
