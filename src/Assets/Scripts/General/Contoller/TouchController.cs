@@ -753,8 +753,8 @@ public class TouchController : MonoBehaviour
 
     private void MakeSlice(Vector2 prevPos, Vector2 pos)
     {
-        Ray currentRay        = camera.ScreenPointToRay(touchData.prevPos);
-        Ray interfaceRay      = camera.ScreenPointToRay(touchData.curPos);
+        Ray prevRay           = camera.ScreenPointToRay(touchData.prevPos);
+        Ray curRay            = camera.ScreenPointToRay(touchData.curPos);
         ComboSystem.instance.RegistrateDirection();
         if(curHitFilter == eHitFilter.none || ValidateFilter())
         {
@@ -771,7 +771,7 @@ public class TouchController : MonoBehaviour
 	                currentEntity = currentEntity.next;
 	                continue;
 	            }
-	            if(currentEntity.Slide(currentRay, interfaceRay))
+	            if(currentEntity.Slide(prevRay, curRay))
 	            {
 	                currentEntity.SliceNumber = touchData.sliceNumber;
 	                if(curHitProxy != null)
