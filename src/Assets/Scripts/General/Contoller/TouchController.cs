@@ -264,7 +264,7 @@ public class TouchController : MonoBehaviour
                 if(!generalSliceDefined)
                 {
                     generalSliceDir = touchData.curPos - generalStartPos;
-                    if(generalSliceDir.sqrMagnitude >= 900 /*30px*/)
+                    if(generalSliceDir.sqrMagnitude >= generalSliceDist * generalSliceDist)
                     {
                         generalSliceDefined = true;
                         generalSliceDir.Normalize();
