@@ -233,7 +233,7 @@ public class TouchController : MonoBehaviour
             {
                 if(curTouchedZone != null)
                 {
-                    Ray currentRay = ((MonoBehaviour)curTouchedZone).gameObject.layer != 30 ? ExorcCamera.instance.camera.ScreenPointToRay(touchData.curPos) : ExorcCamera.instance.interfaceCamera.ScreenPointToRay(touchData.curPos);
+                    Ray currentRay = ((MonoBehaviour)curTouchedZone).gameObject.layer != BaseTapZone.interfaceLayer ? ExorcCamera.instance.camera.ScreenPointToRay(touchData.curPos) : ExorcCamera.instance.interfaceCamera.ScreenPointToRay(touchData.curPos);
                     if(!curTouchedZone.MoveTouch(currentRay))
                     {
                         curTouchedZone.EndTouch();

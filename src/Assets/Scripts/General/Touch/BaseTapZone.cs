@@ -3,7 +3,7 @@ using UnityEngine;
 // zone that takes a touch for itself (no slice trail); interface layer zones use the interface camera ray
 public class BaseTapZone : MonoBehaviour, ITouchZone
 {
-	const int		interfaceLayer = 30;
+	public const int	interfaceLayer = 30;
 
 	protected ICollider	tapCollider;
 	protected Transform	refTransform;
