@@ -114,14 +114,14 @@ public class FatalityMarker
 			{
 			Vector3 markerPoint = GetMarkerPos();
 			Vector3 markerScrPos = ExorcCamera.instance.refDefaultCamera.WorldToScreenPoint(markerPoint);
-			Vector3 testScrPos = markerPoint + ExorcCamera.instance.refDefaultCamera.transform.up * EnemesManager.instance.fatalMarker.markerSize.x;
-			Vector3 testCameraPos = ExorcCamera.instance.refDefaultCamera.WorldToScreenPoint(testScrPos);
-			float maxRadiusOnScreen = (testCameraPos - markerScrPos).sqrMagnitude;
-			Vector3 touchPos = markerScrPos;
-			touchPos.x -= touchData.curPos.x;
-			touchPos.y -= touchData.curPos.y;
-			touchPos.z = 0.0f;
-			if (touchPos.sqrMagnitude < maxRadiusOnScreen)
+			Vector3 testPoint = markerPoint + ExorcCamera.instance.refDefaultCamera.transform.up * EnemesManager.instance.fatalMarker.markerSize.x;
+			Vector3 testScrPos = ExorcCamera.instance.refDefaultCamera.WorldToScreenPoint(testPoint);
+			float maxRadiusOnScreen = (testScrPos - markerScrPos).sqrMagnitude;
+			Vector3 touchOffset = markerScrPos;
+			touchOffset.x -= touchData.curPos.x;
+			touchOffset.y -= touchData.curPos.y;
+			touchOffset.z = 0.0f;
+			if (touchOffset.sqrMagnitude < maxRadiusOnScreen)
 				isHit = true;
 			}
 
