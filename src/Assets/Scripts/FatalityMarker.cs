@@ -268,7 +268,7 @@ public class FatalityMarker
 			return false;
 		if (e.hits.Hp < 5)
 			return false;
-		if ((e.GetTemplate().flags & 1) == 0)
+		if ((e.GetTemplate().flags & (int)EnemyTemplateParam.eTemplateFlags.fatalitymarker) == 0)
 			return false;
 
 		if (GameUtils.ChanceIsSucessfull(EnemesManager.instance.fatalMarker.fatalChance) == true)
