@@ -244,7 +244,7 @@ public class FatalityMarker
 
 		if (EnemesManager.instance.fatalMarker.mesh != null)
 			{
-			Vector3 markerSize = (Vector3) EnemesManager.instance.fatalMarker.markerSize;
+			Vector3 markerSize = EnemesManager.instance.fatalMarker.markerSize;
 			Matrix4x4 matrix = Matrix4x4.TRS(markerPos, markerRotate, markerSize);
 			Graphics.DrawMesh(EnemesManager.instance.fatalMarker.mesh, matrix, EnemesManager.instance.fatalMarker.material, 1, EnemesManager.instance.fatalMarker.camera);
 			}

@@ -77,7 +77,7 @@ public class UIEnemyState {
 	// Пришлось переделать для нормального наложения
 	private void SetSpriteData(Vector3[] pV, Vector2[] uvs, int squareNum, GuiManager.GuiEnemyStatus.ESpriteId spriteId, Vector2 ltCorner, Vector2 size, float rClamp) {
 		int squareBase = squareNum * 4;
-		Vector3 pos = (Vector3)ltCorner;
+		Vector3 pos = ltCorner;
 		pos.z = -1.0f * squareNum;
 		float width = (size.x*2.0f)*rClamp;
 
