@@ -63,22 +63,22 @@ public class BaseItem : MonoBehaviour {
 	public static BaseItem CreateItem(eType type, Transform hostTransform,
 									  ref BaseItem rootItem,
 									  bool tieToHost) {
-		ItemManager.ItemDescribe id =
+		ItemManager.ItemDescribe describer =
 			ItemManager.instance.GetDescriber(type);
 
-		if (id == null) {
+		if (describer == null) {
 			Debug.LogWarning(Time.time + ": Warning! Item describer for " +
 							 type + " not found");
 			return null;
 		}	// if
-		if (id.prefab == null) {
+		if (describer.prefab == null) {
 			Debug.LogWarning(Time.time + ": Warning! Item describer for " +
 							 type + " have prefab = null");
 			return null;
 		}	// if
 
 		// Создадим наш объект.
-		GameObject go = Instantiate(id.prefab) as GameObject;
+		GameObject go = Instantiate(describer.prefab) as GameObject;
 		if (go == null) {
 			Debug.LogWarning(Time.time + ": Warning! Cant instantiate Item for " +
 							 type);
@@ -139,10 +139,10 @@ public class BaseItem : MonoBehaviour {
 
 	string GetTieBoneName() {
 		string tbone = null;
-		ItemManager.ItemDescribe id =
+		ItemManager.ItemDescribe describer =
 			ItemManager.instance.GetDescriber(itemType);
-		if (id != null) {
-			tbone = id.tieBoneName;
+		if (describer != null) {
+			tbone = describer.tieBoneName;
 		}	// if
 		if (string.IsNullOrEmpty(tbone)) {
 			// По умолчанию.
@@ -255,14 +255,14 @@ public class BaseItem : MonoBehaviour {
 							 " have null renderer");
 			return;
 		}	// if
-		ItemManager.ItemDescribe id =
+		ItemManager.ItemDescribe describer =
 			ItemManager.instance.GetDescriber(itemType);
-		if (id == null) {
+		if (describer == null) {
 			Debug.LogWarning(Time.time + ": Warning! Item describer for " +
 							 itemType + " not found");
 			return;
 		}	// if
-		refItemRender.material = id.mats[matIndex];
+		refItemRender.material = describer.mats[matIndex];
 	}	// SwitchMaterial().
 
 	public void AttachDropPhysic() {
