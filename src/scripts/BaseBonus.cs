@@ -298,15 +298,15 @@ public class BaseBonus : TouchEntitySphere
 			if (takedParam == -1)
 				takedParam = (int)MagicManager.instance.DropSpell();
 
-			Animation due = MagicManager.instance.magicDrop.GetPrefab( (MagicManager.eSpell)takedParam );
-			if (due != null)
+			Animation spellPrefab = MagicManager.instance.magicDrop.GetPrefab( (MagicManager.eSpell)takedParam );
+			if (spellPrefab != null)
 			{
-				Animation tempDue = (Animation)Instantiate( due );
-				if (tempDue != null)
+				Animation spellModel = (Animation)Instantiate( spellPrefab );
+				if (spellModel != null)
 				{
-					tempDue.transform.parent = transform;
-					tempDue.transform.localRotation = Quaternion.identity;
-					tempDue.transform.localPosition = Vector3.zero;
+					spellModel.transform.parent = transform;
+					spellModel.transform.localRotation = Quaternion.identity;
+					spellModel.transform.localPosition = Vector3.zero;
 				}
 			}
 			
