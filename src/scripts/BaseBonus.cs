@@ -218,12 +218,12 @@ public class BaseBonus : TouchEntitySphere
 					GameObject destroyEffect = BonusManager.instance.GetFxModel( bonusType );
 					if (destroyEffect != null)
 					{
-						GameObject tmp = Instantiate( destroyEffect, prevPos, prevRot ) as GameObject;
-						if (tmp != null)
+						GameObject fxObj = Instantiate( destroyEffect, prevPos, prevRot ) as GameObject;
+						if (fxObj != null)
 						{
-							tmp.transform.parent = transform;
-							tmp.transform.localScale = prevScale;
-							refAnim = tmp.GetComponent<Animation>();
+							fxObj.transform.parent = transform;
+							fxObj.transform.localScale = prevScale;
+							refAnim = fxObj.GetComponent<Animation>();
 							if (refAnim)
 							{
 								refAnim.enabled = false;
@@ -261,17 +261,17 @@ public class BaseBonus : TouchEntitySphere
 		base.OnDestroy();
 		
 		BaseBonus prev = null;
-		BaseBonus temp = rootBonus;
-		while (temp != null)
+		BaseBonus cur = rootBonus;
+		while (cur != null)
 		{
-			if (temp == this)
+			if (cur == this)
 			{
 				break;
 			}
-			prev = temp;
-			temp = temp.nextBonus;
+			prev = cur;
+			cur = cur.nextBonus;
 		}
-		if (temp != null)
+		if (cur != null)
 		{
 			if (prev == null)
 			{
@@ -279,7 +279,7 @@ public class BaseBonus : TouchEntitySphere
 			}
 			else
 			{
-				prev.nextBonus = temp.nextBonus;
+				prev.nextBonus = cur.nextBonus;
 			}
 			next = null;
 		}
