@@ -19,8 +19,7 @@ public class RotateAroundPlayer : MonoBehaviour
 	void Update () 
 	{
 		Transform tf = transform;
-		float rs = rotateSpeed * Time.deltaTime;
-		tf.RotateAround(Vector3.zero, Vector3.up, rs);
+		tf.RotateAround(Vector3.zero, Vector3.up, rotateSpeed * Time.deltaTime);
 		Vector3 curPos = tf.position;
 		Vector3 point  = -curPos;
 		if (keepHorizontal)
