@@ -385,7 +385,7 @@ public class SoundSystem : MonoBehaviour {
 		SoundEntity sndEntity = FindSound(sound);
 		sndEntity = new SoundEntity(ref rootSound, sound);
 		sndEntity.position = pos;
-		sndEntity.volume = (float)volume*sysVolume;
+		sndEntity.volume = volume*sysVolume;
 		sndEntity.Play(true);
 		return sndEntity;
 	}
