@@ -66,8 +66,7 @@ public class MeshGenerator : MonoBehaviour {
 		Vector3[]	vertices = newMesh.vertices;
 		for(int i = 0; i < vertices.Length; i++)
 		{
-			ref Vector3	pos = ref vertices[i];
-			pos = Vector3.Scale( vertices[i], size);
+			vertices[i] = Vector3.Scale( vertices[i], size);
 		}
 		newMesh.vertices = vertices;
 		new MeshContainer( id, newMesh, ref rootMesh);
