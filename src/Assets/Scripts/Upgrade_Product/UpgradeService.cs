@@ -194,14 +194,7 @@ public class UpgradeService : MonoBehaviour {
             case ProfileData.eDataId.storeList2: saveData = ListForRange(20, 40); break;
             case ProfileData.eDataId.storeList3: saveData = ListForRange(40, 60); break;
         }
-        if (saveData == null)
-        {
-            ProfileData.instance.SetData(listId,null);
-        }
-        else
-        {
-            ProfileData.instance.SetData(listId, saveData);
-        }
+        ProfileData.instance.SetData(listId, saveData);
     }
 
     private string ListForRange(int startItemIndex, int endItemIndex) {
@@ -264,12 +257,12 @@ public class UpgradeService : MonoBehaviour {
 
   public UpgradeService.ItemDescribe NextGradeByRank(UpgradeService.ItemDescribe descr) {
       bool    found = false;
-      int     playerRank = (descr != null) ? descr.rank : 0;
+      int     itemRank = (descr != null) ? descr.rank : 0;
       int     nextIdx = -1;
       for (int i = 0; i < items.Length; i ++) {
         if (items[i] == descr) { found = true; continue; }
-        if (items[i].rank < playerRank) continue;
-        if (items[i].rank == playerRank) { if (found) return items[i]; continue;}
+        if (items[i].rank < itemRank) continue;
+        if (items[i].rank == itemRank) { if (found) return items[i]; continue;}
         if (nextIdx == -1 || items[i].rank < items[nextIdx].rank) {nextIdx = i;}
       }
       if (nextIdx < 0) return null;
