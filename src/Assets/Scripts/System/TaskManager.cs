@@ -85,13 +85,13 @@ public class TaskManager : MonoBehaviour {
 		}
 
 		int t1=0, t2=0, t3=0;
-		string ss = ProfileData.instance.GetStrData(ProfileData.eDataId.taskSet);
-		if (!string.IsNullOrEmpty(ss)) {
-			string[] sarr = ss.Split(",".ToCharArray()[0]);
-			if (sarr != null && sarr.Length >= 3) {
-				t1 = int.Parse(sarr[0]);
-				t2 = int.Parse(sarr[1]);
-				t3 = int.Parse(sarr[2]);
+		string savedCounters = ProfileData.instance.GetStrData(ProfileData.eDataId.taskSet);
+		if (!string.IsNullOrEmpty(savedCounters)) {
+			string[] counterTags = savedCounters.Split(",".ToCharArray()[0]);
+			if (counterTags != null && counterTags.Length >= 3) {
+				t1 = int.Parse(counterTags[0]);
+				t2 = int.Parse(counterTags[1]);
+				t3 = int.Parse(counterTags[2]);
 			}
 		}
 		curTasks = new TaskSet();
@@ -104,10 +104,10 @@ public class TaskManager : MonoBehaviour {
 			ProfileData.instance.SetData(ProfileData.eDataId.taskSet, string.Empty);
 			return;
 		}
-		string ss = !curTasks.CheckComplete(0) ? "0" : "-1";
-		ss += "," + (!curTasks.CheckComplete(1) ? "0" : "-1");
-		ss += "," + (!curTasks.CheckComplete(2) ? "0" : "-1");
-		ProfileData.instance.SetData(ProfileData.eDataId.taskSet, ss);
+		string counters = !curTasks.CheckComplete(0) ? "0" : "-1";
+		counters += "," + (!curTasks.CheckComplete(1) ? "0" : "-1");
+		counters += "," + (!curTasks.CheckComplete(2) ? "0" : "-1");
+		ProfileData.instance.SetData(ProfileData.eDataId.taskSet, counters);
 	}
 
 	// сброс новых заданий
