@@ -128,18 +128,18 @@ public class MessageImage : MonoBehaviour
 	{
 		if (listZAngle != null && listZAngle.Length > 0)
 		{
-			int batch = UnityEngine.Random.Range(0, listZAngle.Length);
+			int angleIdx = UnityEngine.Random.Range(0, listZAngle.Length);
 			Vector3 angle;
 			if (refRender != null)
 			{
 				angle = refRender.transform.eulerAngles;
-				angle.z = listZAngle[batch];
+				angle.z = listZAngle[angleIdx];
 				refRender.transform.eulerAngles = angle;
 			}
 			if (refText != null)
 			{
 				angle = refText.transform.eulerAngles;
-				angle.z = listZAngle[batch];
+				angle.z = listZAngle[angleIdx];
 				refText.transform.eulerAngles = angle;
 			}
 		}
