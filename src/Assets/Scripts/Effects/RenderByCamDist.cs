@@ -33,10 +33,10 @@ public class RenderByCamDist : MonoBehaviour
 	{
 		Vector3 dir = myPos - refCamTransform.position;
 		float dist2 = dir.x * dir.x + dir.z * dir.z;
-		bool val = (dist2 <= dist2pow);
-		if (val != isEnableRender)
+		bool inDistance = (dist2 <= dist2pow);
+		if (inDistance != isEnableRender)
 		{
-			isEnableRender = val;
+			isEnableRender = inDistance;
 			if (refRenderer != null) refRenderer.enabled = isEnableRender;
 		}
 	}
