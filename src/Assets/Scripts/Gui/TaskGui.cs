@@ -286,7 +286,7 @@ public class TaskGui : BaseEvent {
 				PressButton(param);
 			}break;
 			case eBaseEventType.promptFinish: {
-				if (string.Compare("ok", param) == 0) {
+				if (string.Compare(PromptDialog.okResult, param) == 0) {
 					SkipTask();
 				}
 			}break;
