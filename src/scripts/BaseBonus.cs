@@ -171,7 +171,7 @@ public class BaseBonus : TouchEntitySphere
 				dropPhys = new DropPhysics( refTransform, vdrop );
 				dropPhys.GroundHeight = groundHeight;
 				dropPhys.JumpFactor = jumpFactor;
-				dropPhys.Ground = gravity;
+				dropPhys.Gravity = gravity;
 				leftTime = -1;
 				break;
 			case eBonusState.stay:

@@ -21,7 +21,7 @@ public class DropPhysics {
 	
 	public float GroundHeight { set {groundHeight = value;}}
 	public float JumpFactor { set {jumpFactor = value;}}
-	public float Ground { set { gravity = value;}}
+	public float Gravity { set { gravity = value;}}
 	
 	// Move() return true if object still move
 	public bool Move() {
