@@ -32,8 +32,8 @@ public class DropPhysics {
 		
 		if( pos.y < groundHeight) {
 			pos.y = groundHeight;
-			float horSpeed = speed.y * jumpFactor;
-			if( Mathf.Abs( horSpeed) < minSpeedLimit) {
+			float bounceSpeed = speed.y * jumpFactor;
+			if( Mathf.Abs( bounceSpeed) < minSpeedLimit) {
 				result = false;
 			} else {
 				speed *= jumpFactor;
