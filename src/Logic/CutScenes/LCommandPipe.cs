@@ -99,7 +99,7 @@ public class LCommandPipe : MonoBehaviour, ICommandPipe
               return;
         }
 
-        if(outCommand!= 0)
+        if(outCommand!= eLogicEventType.none)
         {
             evtype = outCommand;
         }
