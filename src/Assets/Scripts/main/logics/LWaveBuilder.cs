@@ -125,7 +125,7 @@ public class LWaveBuilder : LLogicItem
 			int limQ = maxQuantity < spawnTrackQuantity? maxQuantity: spawnTrackQuantity;
             SpawnData spdat = new SpawnData(prefab.enemyId, ref rootSpawnData);
             spdat.isSupport = prefab.wavedata.supportWaveNum >= 0 && enemyLvl >= prefab.wavedata.supportWaveNum;
-			spdat.spawnQ = spdat.isSupport? -1: (int)WaveGenerator.ValueByWave.GetValueForWave(
+			spdat.spawnQ = spdat.isSupport? -1: WaveGenerator.ValueByWave.GetValueForWave(
 				enemyLvl, prefab.wavedata.quantityByWave, limQ * 2
 			);
 			spdat.liveQ = limQ;
