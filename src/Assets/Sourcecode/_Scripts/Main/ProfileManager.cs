@@ -140,11 +140,11 @@ public class ProfileManager : BaseEvent {
 
     void UpdateProfileData() {
         if(ProfileData.instance.IsHaveProfile(curProfile)) {
-			((TextMesh)this.datNodRank.Find("Value").GetComponent<TextMesh>()).text = string.Empty+Mathf.Max(1, ProfileData.instance.GetIntData(curProfile, ProfileData.eDataId.playerrank));
-            ((TextMesh)this.datNodRecord.Find("Value").GetComponent<TextMesh>()).text = string.Empty+ProfileData.instance.GetIntData(curProfile, ProfileData.eDataId.record);
+			this.datNodRank.Find("Value").GetComponent<TextMesh>().text = string.Empty+Mathf.Max(1, ProfileData.instance.GetIntData(curProfile, ProfileData.eDataId.playerrank));
+            this.datNodRecord.Find("Value").GetComponent<TextMesh>().text = string.Empty+ProfileData.instance.GetIntData(curProfile, ProfileData.eDataId.record);
         } else {
-            ((TextMesh)this.datNodRank.Find("Value").GetComponent<TextMesh>()).text = LocService.GetLocString("not available");
-			((TextMesh)this.datNodRecord.Find("Value").GetComponent<TextMesh>()).text = LocService.GetLocString("not available");
+            this.datNodRank.Find("Value").GetComponent<TextMesh>().text = LocService.GetLocString("not available");
+			this.datNodRecord.Find("Value").GetComponent<TextMesh>().text = LocService.GetLocString("not available");
         }
     }
 
