@@ -408,11 +408,11 @@ public class ChitMenu : MonoBehaviour
         for (; n_sc * 192 < Screen.height; ++n_sc)
             ;
 
-        int button_w        = (int)(5 * n_sc);
-        int button_h        = (int)(4 * n_sc);
+        int button_w        = 5 * n_sc;
+        int button_h        = 4 * n_sc;
         
-        float left          = (int)(button_w * (1 + col * (13 + 3)));
-        float upper         = (int)(button_h * (1 + row * (3 + 2)));
+        float left          = button_w * (1 + col * (13 + 3));
+        float upper         = button_h * (1 + row * (3 + 2));
         return new Rect(left, upper, button_w * 14, button_h * 4);
     }
     
