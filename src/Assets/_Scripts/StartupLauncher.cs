@@ -160,17 +160,17 @@ public class StartupLauncher : MonoBehaviour {
 
         if (this.foldersToActivate != null)
         {
-            foreach (GameObject obj2 in this.foldersToActivate)
+            foreach (GameObject folder in this.foldersToActivate)
             {
-                obj2.SetActiveRecursively(true);
+                folder.SetActiveRecursively(true);
             }
         }
 
         if (this.onlyObjectsPostActivate != null)
         {
-            foreach (GameObject obj3 in this.onlyObjectsPostActivate)
+            foreach (GameObject obj in this.onlyObjectsPostActivate)
             {
-                obj3.active = true;
+                obj.active = true;
             }
         }
 
