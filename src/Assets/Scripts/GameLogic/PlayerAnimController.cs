@@ -141,9 +141,7 @@ public class PlayerAnimController : MonoBehaviour
 			return null;
 		}
 
-		GameObject curObj = null;
-
-		curObj = (GameObject)Instantiate(objData.objPrefab);
+		GameObject curObj = (GameObject)Instantiate(objData.objPrefab);
 		if (curObj == null) {
 			return null;
 		}
