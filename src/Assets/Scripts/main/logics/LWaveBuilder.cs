@@ -358,8 +358,7 @@ public class LWaveBuilder : LLogicItem
 	
 	private float EvaluateSpawnPower(SpawnData spawndat)
 	{
-		float pr = EnemesManager.EnemyPower(spawndat.idEnemy);
-		return pr * spawndat.liveQ;
+		return EnemesManager.EnemyPower(spawndat.idEnemy) * spawndat.liveQ;
 	}
 	private SpawnData ChooseSpawner(float wavePower, bool isSupportSpawn, float maxPower)
 	{
