@@ -251,16 +251,16 @@ public class MainEventProcessor : BaseEvent {
 
     public void DeathCamera(bool isOn) {
         if (isOn) {
-            int viewPoly = CameraMoveControl.instance.CurViewpointIndex;
-            if (viewPoly != 0 && viewPoly != 2 && viewPoly != 5 && viewPoly != 6 && viewPoly != 7) {
+            int viewpointIndex = CameraMoveControl.instance.CurViewpointIndex;
+            if (viewpointIndex != 0 && viewpointIndex != 2 && viewpointIndex != 5 && viewpointIndex != 6 && viewpointIndex != 7) {
                 switch (Random.Range(0, 5)) {
-                    case 1: viewPoly = 2; break;
-                    case 2: viewPoly = 5; break;
-                    case 3: viewPoly = 6; break;
-                    case 4: viewPoly = 7; break;
-                    default: viewPoly = 0; break;
+                    case 1: viewpointIndex = 2; break;
+                    case 2: viewpointIndex = 5; break;
+                    case 3: viewpointIndex = 6; break;
+                    case 4: viewpointIndex = 7; break;
+                    default: viewpointIndex = 0; break;
                 }
-                CameraMoveControl.instance.ChangeToViewpoint(CameraMoveControl.instance.viewPoints[viewPoly], true, 5);
+                CameraMoveControl.instance.ChangeToViewpoint(CameraMoveControl.instance.viewPoints[viewpointIndex], true, 5);
 
             }
         }
