@@ -76,8 +76,8 @@ public static partial class GameScene
 		witch.spawnType = TrackService.eSpawnType.witch;
 		witch.hideFx = new EffectManager.FxDescribe();
 		witch.hitFx = new EffectManager.FxDescribe();
-		witch.ghostMaterial = DemonMaterial("witchGhost");
-		witch.diffuseMaterial = DemonMaterial("witch");
+		witch.ghostMaterial = NamedMaterial("witchGhost");
+		witch.diffuseMaterial = NamedMaterial("witch");
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.witch, capsule, 180,
 			DemonModel("witch", 180, "born 1, idle 1, cast 1, laugh 1, mover 1, movel 1, death 1"), 4, 1);
 		p.templates.witchTemplate = new EnemyTemplateParam.WitchTemplate[] { witch };
@@ -85,8 +85,8 @@ public static partial class GameScene
 		EnemyTemplateParam.GrendelTemplate grendel = new EnemyTemplateParam.GrendelTemplate();
 		grendel.spawnType = TrackService.eSpawnType.earthK;
 		grendel.startModel = DemonModel("grendelStart", 220, "stand 4").GetComponent<Animation>();
-		grendel.startMat = DemonMaterial("grendelStart");
-		grendel.realMat = DemonMaterial("grendel");
+		grendel.startMat = NamedMaterial("grendelStart");
+		grendel.realMat = NamedMaterial("grendel");
 		grendel.bornSound = new SoundSystem.SoundDescr();
 		p = Demon(enemes, folder, BaseEnemy.eEnemyID.grendel, capsule, 220,
 			DemonModel("grendel", 220, "stand 4, jumpPre 0.5, jump 1, preAttack 1, attack 1, stun 1, kickout 0.8, born 1,"
@@ -165,8 +165,8 @@ public static partial class GameScene
 		EnemyTemplateParam.NesferatuTemplate t = new EnemyTemplateParam.NesferatuTemplate();
 		t.spawnType = TrackService.eSpawnType.boss;
 		t.comingSpeed = 200;
-		t.transparentMat = DemonMaterial("nesferatuGhost");
-		t.untransparentMat = DemonMaterial("nesferatu");
+		t.transparentMat = NamedMaterial("nesferatuGhost");
+		t.untransparentMat = NamedMaterial("nesferatu");
 		t.parryFx = new EffectManager.FxDescribe();
 		EnemyTemplateParam.NesferatuTemplate.AttackPoint point = new EnemyTemplateParam.NesferatuTemplate.AttackPoint();
 		point.pos = new Vector3(0, 0, 600);
@@ -261,12 +261,5 @@ public static partial class GameScene
 		Engine.MarkPrefab(go);
 		go.active = true;
 		return c;
-	}
-
-	static Material DemonMaterial(string name)
-	{
-		Material m = new Material();
-		m.name = name;
-		return m;
 	}
 }
