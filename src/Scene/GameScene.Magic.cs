@@ -74,9 +74,9 @@ public static partial class GameScene
 		};
 		magicManager.spellSlots = new MagicManager.SpellSlot[]
 		{
-			MagicSlot(MagicManager.eSpell.freeze),
-			MagicSlot(MagicManager.eSpell.lighting),
-			MagicSlot(MagicManager.eSpell.thunder)
+			SpellSlot(MagicManager.eSpell.freeze),
+			SpellSlot(MagicManager.eSpell.lighting),
+			SpellSlot(MagicManager.eSpell.thunder)
 		};
 
 		magicManager.thunderParams = new MagicManager.SpellThunderParams();
@@ -103,13 +103,6 @@ public static partial class GameScene
 		c.castName = name;
 		c.symbolSequence = symbols;
 		return c;
-	}
-
-	static MagicManager.SpellSlot MagicSlot(MagicManager.eSpell spell)
-	{
-		MagicManager.SpellSlot s = new MagicManager.SpellSlot();
-		s.spell = spell;
-		return s;
 	}
 
 	// the ice around a frozen demon: its appearing clip
