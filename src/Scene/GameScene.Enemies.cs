@@ -213,8 +213,7 @@ public static partial class GameScene
 	// a "Hips" bone at half height with a quad, and the bones given by path ("Hips/Born")
 	static GameObject DemonObject(string name, float height, string clips, params string[] bones)
 	{
-		int layer = 8;	// EnemesManager.defEnemyLayer
-		GameObject root = MakeObject(name, null, Vector3.zero, layer);
+		GameObject root = MakeObject(name, null, Vector3.zero, playEnemes.defEnemyLayer);
 		Animation anim = root.AddComponent<Animation>();
 		foreach (string spec in clips.Split(','))
 		{
