@@ -41,7 +41,7 @@ public static partial class GameScene
 		profileManager.border = MakeRenderer(MakeObject("border", root.transform, new Vector3(262, 450, 1)), 190, 190).transform;
 		for (int i = 0; i < 3; i++)
 		{
-			string n = string.Empty + (i + 1);
+			string n = (i + 1).ToString();
 			Transform slot = MakeText("profile" + n, root.transform, new Vector3(262 + 250 * i, 330, 0), 200, 40, "").transform;
 			MakeButton(ProfileManager.profileImageNod, slot, new Vector3(0, 120, 0), 160, 160, null, profileManager, eBaseEventType.chooseProfile, n);
 			Localize(MakeButton("delete", slot, new Vector3(0, -60, 0), 160, 50, "Delete", profileManager, eBaseEventType.deleteProfile, n).textMesh);
