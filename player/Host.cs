@@ -79,37 +79,37 @@ public class Host
 	/// </summary>
 	public string Execute(string line)
 	{
-		string[] a = line.Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-		if (a.Length == 0)
+		string[] words = line.Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0)
 			return "";
 		try
 		{
-			switch (a[0])
+			switch (words[0])
 			{
 			case "wait":
-				Wait(F(a, 1));
+				Wait(Number(words, 1));
 				return "";
 			case "tap":
-				Tap(F(a, 1), F(a, 2), a.Length > 3 ? F(a, 3) : Engine.frameTime);
+				Tap(Number(words, 1), Number(words, 2), words.Length > 3 ? Number(words, 3) : Engine.frameTime);
 				return "";
 			case "swipe":
-				Swipe(F(a, 1), F(a, 2), F(a, 3), F(a, 4), a.Length > 5 ? F(a, 5) : 0.2f);
+				Swipe(Number(words, 1), Number(words, 2), Number(words, 3), Number(words, 4), words.Length > 5 ? Number(words, 5) : 0.2f);
 				return "";
 			case "draw":
-				if (a.Length < 5 || a.Length % 2 == 0)
+				if (words.Length < 5 || words.Length % 2 == 0)
 					break;
-				Vector2[] points = new Vector2[(a.Length - 1) / 2];
+				Vector2[] points = new Vector2[(words.Length - 1) / 2];
 				for (int i = 0; i < points.Length; i++)
-					points[i] = new Vector2(F(a, 1 + 2 * i), F(a, 2 + 2 * i));
+					points[i] = new Vector2(Number(words, 1 + 2 * i), Number(words, 2 + 2 * i));
 				Draw(points, 0.1f);
 				return "";
 			case "spread":
-				Spread(F(a, 1), F(a, 2));
+				Spread(Number(words, 1), Number(words, 2));
 				return "";
 			case "key":
-				if (a.Length > 1 && (a[1] == "back" || a[1] == "menu"))
+				if (words.Length > 1 && (words[1] == "back" || words[1] == "menu"))
 				{
-					Key(a[1] == "back" ? PluginDeviceKey.eDeviceKeyDown.kBack : PluginDeviceKey.eDeviceKeyDown.kMenu);
+					Key(words[1] == "back" ? PluginDeviceKey.eDeviceKeyDown.kBack : PluginDeviceKey.eDeviceKeyDown.kMenu);
 					return "";
 				}
 				break;
@@ -139,8 +139,8 @@ public class Host
 		return Math.Max(1, (int)Math.Round(seconds / Engine.frameTime));
 	}
 
-	static float F(string[] a, int i)
+	static float Number(string[] words, int i)
 	{
-		return float.Parse(a[i], CultureInfo.InvariantCulture);
+		return float.Parse(words[i], CultureInfo.InvariantCulture);
 	}
 }
