@@ -119,13 +119,13 @@ namespace UnityEngine
 					f.SetValue(obj, MakeDefault(f.FieldType, depth));
 				else if (depth < MaxDepth && IsPlainClass(v.GetType()))
 					FillFields(v, depth + 1);
-				else if (depth < MaxDepth && v is System.Collections.IList && !(v is Object))
-					FillElements((System.Collections.IList)v, depth + 1);
+				else if (depth < MaxDepth && v is IList && !(v is Object))
+					FillElements((IList)v, depth + 1);
 			}
 		}
 
 		// like Unity's serializer, elements of a serializable class are never null
-		static void FillElements(System.Collections.IList list, int depth)
+		static void FillElements(IList list, int depth)
 		{
 			Type t = list.GetType();
 			Type e = t.IsArray ? t.GetElementType() : (t.IsGenericType ? t.GetGenericArguments()[0] : null);
