@@ -53,8 +53,7 @@ namespace UnityEngine
 				activeSelf = value;
 				if (destroyed || isPrefab)
 					return;
-				Component[] list = components.ToArray();
-				foreach (Component c in list)
+				foreach (Component c in components.ToArray())
 				{
 					if (activeSelf != value)
 						break;
