@@ -63,7 +63,7 @@ public class FreezeSpell : BaseSpell {
         if (cantlooksnow) return;
 
         enemy.killType = GameStats.eKillType.spell;
-        enemy.killSubType = 3; // freeze
+        enemy.killSubType = (int)MagicManager.eSpell.freeze;
         switch(enemy.State) {
             case BaseEnemy.EnemyState.none:
             case BaseEnemy.EnemyState.inactive:

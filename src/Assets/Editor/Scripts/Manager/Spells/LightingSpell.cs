@@ -90,7 +90,7 @@ public class LightingSpell : BaseSpell {
             }
 		}
         if (usualSpell) {
-            enemy.MakeExternDamage(MagicManager.instance.lightingParams.damage, MagicManager.instance.lightingParams.killType, 4);
+            enemy.MakeExternDamage(MagicManager.instance.lightingParams.damage, MagicManager.instance.lightingParams.killType, (int)MagicManager.eSpell.lighting);
             FloatingScoreGui.instance.AddScoreInWorld(enemy.colliderCenter, 50);
         }
 		
