@@ -41,25 +41,25 @@ public class MagicManager : MonoBehaviour
     {
         if ((StoreScreen.instance != null) && (spellSlots != null))
         {
-            int p = UpgradeService.instance.GetItemQuantity("ma");
+            int power = UpgradeService.instance.GetItemQuantity("ma");
 
             if (spellSlots.Length > 0)
             {
-                spellSlots[0].power = p;
+                spellSlots[0].power = power;
                 spellSlots[0].timeout = 0.0f;
             }
 
-            p = UpgradeService.instance.GetItemQuantity("mb");
+            power = UpgradeService.instance.GetItemQuantity("mb");
             if (spellSlots.Length > 1)
             {
-                spellSlots[1].power = p;
+                spellSlots[1].power = power;
                 spellSlots[1].timeout = 0.0f;
             }
 
-            p = UpgradeService.instance.GetItemQuantity("mc");
+            power = UpgradeService.instance.GetItemQuantity("mc");
             if (spellSlots.Length > 2)
             {
-                spellSlots[2].power = p;
+                spellSlots[2].power = power;
                 spellSlots[2].timeout = 0.0f;
             }
         }
@@ -308,14 +308,14 @@ public class MagicManager : MonoBehaviour
 
     public bool IsSpellDuration(MagicManager.eSpell spellId)
     {
-        BaseSpell p = this.rootSpell;
-        while (p != null)
+        BaseSpell spell = this.rootSpell;
+        while (spell != null)
         {
-            if (p.IsId(spellId))
+            if (spell.IsId(spellId))
             {
                 return true;
             }
-            p = p.next;
+            spell = spell.next;
         }
         return false;
     }
@@ -403,7 +403,7 @@ public class MagicManager : MonoBehaviour
 
     public MagicManager.eSpell DropSpell()
     {
-        int num = 0;
+        int readyCount = 0;
         for (int i = 0; i < this.spellSlots.Length; i++)
         {
             MagicManager.SpellSlot spellSlot = this.spellSlots[i];
@@ -411,13 +411,13 @@ public class MagicManager : MonoBehaviour
             {
                 if (spellSlot.timeout <= 0.0f)
                 {
-                    num++;
+                    readyCount++;
                 }
             }
         }
-        if (num > 0)
+        if (readyCount > 0)
         {
-            int num2 = UnityEngine.Random.Range(0, num);
+            int pickIndex = UnityEngine.Random.Range(0, readyCount);
             for (int i = 0; i < this.spellSlots.Length; i++)
             {
                 MagicManager.SpellSlot spellSlot = this.spellSlots[i];
@@ -425,9 +425,9 @@ public class MagicManager : MonoBehaviour
                 {
                     if (spellSlot.timeout <= 0.0f)
                     {
-                        num2--;
+                        pickIndex--;
                     }
-                    if (num2 < 0)
+                    if (pickIndex < 0)
                     {
                         spellSlot.timeout = UpgradeService.instance.magicDropTimeout[Mathf.Min(spellSlot.power - 1, UpgradeService.instance.magicDropTimeout.Length - 1)];
                         spellSlot.timeout += this.magicDrop.magicDropRandTimeout.GetRandom();
@@ -435,10 +435,10 @@ public class MagicManager : MonoBehaviour
                         {
                             if (j != i)
                             {
-                                MagicManager.SpellSlot spellSlot2 = this.spellSlots[j];
-                                if (spellSlot2.timeout <= 5.0f)
+                                MagicManager.SpellSlot otherSlot = this.spellSlots[j];
+                                if (otherSlot.timeout <= 5.0f)
                                 {
-                                    spellSlot2.timeout = this.magicDrop.magicDropNextCooldown.GetRandom();
+                                    otherSlot.timeout = this.magicDrop.magicDropNextCooldown.GetRandom();
                                 }
                             }
                         }
