@@ -260,8 +260,7 @@ public class MagicManager : MonoBehaviour
             if (bonus == null)
                 return;
             Vector3 targetSceernPos = GuiManager.instance.magicLine == null ? Vector3.zero : GuiManager.instance.magicLine.GetSpellPos(spellId);
-            float radius = bonus.radius;
-            FlyIcon.CreateInstance(ExorcCamera.instance.refDefaultCamera, bonus.transform.position, radius, targetSceernPos, flyIconSize, GetMaterial(spellId), GuiManager.instance.magicLine == null ? null : GuiManager.instance.magicLine.magicBonusAdd, (int)spellId);
+            FlyIcon.CreateInstance(ExorcCamera.instance.refDefaultCamera, bonus.transform.position, bonus.radius, targetSceernPos, flyIconSize, GetMaterial(spellId), GuiManager.instance.magicLine == null ? null : GuiManager.instance.magicLine.magicBonusAdd, (int)spellId);
         }
     };
 
@@ -338,32 +337,28 @@ public class MagicManager : MonoBehaviour
 
     public MagicManager.CastDescribe GetSpellById(MagicManager.eSpell spellId)
     {
-        MagicManager.CastDescribe result = null;
-        MagicManager.CastDescribe[] array = this.magic;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < this.magic.Length; i++)
         {
-            MagicManager.CastDescribe castDescribe = array[i];
+            MagicManager.CastDescribe castDescribe = this.magic[i];
             if (castDescribe.castId == spellId)
             {
                 return castDescribe;
             }
         }
-        return result;
+        return null;
     }
 
     public MagicManager.CastDescribe GetSpellByName(string spellName)
     {
-        MagicManager.CastDescribe result = null;
-        MagicManager.CastDescribe[] array = this.magic;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < this.magic.Length; i++)
         {
-            MagicManager.CastDescribe castDescribe = array[i];
+            MagicManager.CastDescribe castDescribe = this.magic[i];
             if (string.Compare(castDescribe.castName, spellName) == 0)
             {
                 return castDescribe;
             }
         }
-        return result;
+        return null;
     }
 
     public bool ValidateSymbolChain(string symbolChain)
@@ -372,10 +367,9 @@ public class MagicManager : MonoBehaviour
         {
             return false;
         }
-        MagicManager.SpellSlot[] array = this.spellSlots;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < this.spellSlots.Length; i++)
         {
-            MagicManager.SpellSlot spellSlot = array[i];
+            MagicManager.SpellSlot spellSlot = this.spellSlots[i];
             if (spellSlot.spell != MagicManager.eSpell.none && spellSlot.power >= 1)
             {
                 MagicManager.CastDescribe spellById = this.GetSpellById(spellSlot.spell);
