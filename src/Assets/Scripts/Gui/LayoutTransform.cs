@@ -48,16 +48,16 @@ public class LayoutTransform
     }
     Vector3 pos = transform.position;
     Vector3 lscale = transform.localScale;
-    int sideSds = (int)align;
+    int alignFlags = (int)align;
     // first we adjust horizontal size
-    if ((sideSds & (int)eAlign.sizeHorz) != 0)
+    if ((alignFlags & (int)eAlign.sizeHorz) != 0)
     {
       lscale.x = maxPnt.x * 2 - 1024.0f + size.x;
     }
 
     float addOffset = sizeToOffsetAdd.x * lscale.x;
     // lets align the horizontal position
-    switch (((eAlign)sideSds) & eAlign.horz)
+    switch (((eAlign)alignFlags) & eAlign.horz)
     {
       case eAlign.left:
         pos.x = offset.x + addOffset - maxPnt.x;
@@ -71,7 +71,7 @@ public class LayoutTransform
     }
 
     // lets align the vertical position
-    switch (((eAlign)sideSds) & eAlign.vert)
+    switch (((eAlign)alignFlags) & eAlign.vert)
     {
       case eAlign.top:
         pos.y = offset.y + maxPnt.y;
