@@ -111,25 +111,25 @@ public class ScreenButton : ScreenElement
     {
       return;
     }
-    Vector3 left, size;
+    Vector3 center, size;
     if (render != null)
     {
-      left = refCam.WorldToScreenPoint(render.bounds.center);
-      size = refCam.WorldToScreenPoint(render.bounds.center + render.bounds.extents) - left;
+      center = refCam.WorldToScreenPoint(render.bounds.center);
+      size = refCam.WorldToScreenPoint(render.bounds.center + render.bounds.extents) - center;
     }
     else if (textRender != null)
     {
-      left = refCam.WorldToScreenPoint(textRender.bounds.center);
-      size = refCam.WorldToScreenPoint(textRender.bounds.center + textRender.bounds.extents) - left;
+      center = refCam.WorldToScreenPoint(textRender.bounds.center);
+      size = refCam.WorldToScreenPoint(textRender.bounds.center + textRender.bounds.extents) - center;
     }
     else
     {
-      left = refCam.WorldToScreenPoint(transform.position);
-      size = refCam.WorldToScreenPoint(transform.position + 0.5f * transform.localScale) - left;
+      center = refCam.WorldToScreenPoint(transform.position);
+      size = refCam.WorldToScreenPoint(transform.position + 0.5f * transform.localScale) - center;
     }
     rect.width = size.x * 2 * rectScale.x;
     rect.height = size.y * 2 * rectScale.y;
-    rect.center = left;
+    rect.center = center;
 
     prevPos.x = transform.position.x;
     prevPos.y = transform.position.y;
