@@ -54,24 +54,24 @@ public class SliceScreen : ScreenElement
 	
 	public override void MouseMove(Vector2 pos)
 	{
-		float dOffset = offsetValue;
+		float newOffset = offsetValue;
 		
 		if (isVertical) {
-			dOffset += (pos.y - oldPos.y) * offsetSpeed;
+			newOffset += (pos.y - oldPos.y) * offsetSpeed;
 		}
 		else {
-			dOffset += (pos.x - oldPos.x) * offsetSpeed;			
+			newOffset += (pos.x - oldPos.x) * offsetSpeed;			
 		}
 		
-		if (dOffset < - offsetBoundLimit) {
-			dOffset = - offsetBoundLimit;
+		if (newOffset < - offsetBoundLimit) {
+			newOffset = - offsetBoundLimit;
 		}
-		else if (maxOffset >= 0 && dOffset > maxOffset + offsetBoundLimit) {
-			dOffset = maxOffset + offsetBoundLimit;
+		else if (maxOffset >= 0 && newOffset > maxOffset + offsetBoundLimit) {
+			newOffset = maxOffset + offsetBoundLimit;
 		}
 		
 		if (offsetSum <= offsetBound && offsetSum >= -offsetBound) {
-			offsetSum += dOffset - Offset;
+			offsetSum += newOffset - Offset;
 			if (offsetSum > offsetBound || offsetSum < -offsetBound) {
 				offsetSum = -10000;
 				if (InterfaceManager.instance.curActiveScreen != null) {
@@ -80,10 +80,10 @@ public class SliceScreen : ScreenElement
 			}
 		}
 		
-		if (!Mathf.Approximately(dOffset, offsetValue)) {
+		if (!Mathf.Approximately(newOffset, offsetValue)) {
 			float dTime = Timer.AbsoluteDelta;
 			if (dTime > 0) {
-				sliceSpeed = Mathf.Clamp( (dOffset - offsetValue) / dTime, -maxSpeed, maxSpeed);
+				sliceSpeed = Mathf.Clamp( (newOffset - offsetValue) / dTime, -maxSpeed, maxSpeed);
 			}
 			oldPos = pos;
 		}
@@ -92,16 +92,16 @@ public class SliceScreen : ScreenElement
 	void Update()
 	{
 		if (sliceSpeed != 0) {
-			float dOffset = offsetValue + sliceSpeed * Timer.AbsoluteDelta;
-			if (dOffset < - offsetBoundLimit) {
-				dOffset = - offsetBoundLimit;
+			float newOffset = offsetValue + sliceSpeed * Timer.AbsoluteDelta;
+			if (newOffset < - offsetBoundLimit) {
+				newOffset = - offsetBoundLimit;
 				sliceSpeed = 0.0f;
 			}
-			else if (maxOffset >= 0 && dOffset > maxOffset + offsetBoundLimit) {
-				dOffset = maxOffset + offsetBoundLimit;
+			else if (maxOffset >= 0 && newOffset > maxOffset + offsetBoundLimit) {
+				newOffset = maxOffset + offsetBoundLimit;
 				sliceSpeed = 0.0f;
 			}
-			Offset = dOffset;
+			Offset = newOffset;
 			sliceSpeed = Mathf.Lerp(sliceSpeed, 0.0f, Timer.AbsoluteDelta * sliceDemping);
 			
 			if (Offset < 0) {
