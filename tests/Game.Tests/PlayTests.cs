@@ -216,8 +216,10 @@ public class PlayTests
 		}
 	}
 
-	[Fact]
-	public void AMarkedDemonTouchedSlowsTimeAndTheSpreadKillsItByFatality()
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void AMarkedDemonTouchedSlowsTimeAndTheSpreadKillsItByFatality(bool pauseBeforeSpread)
 	{
 		using (TestGame g = Session("fh"))
 		{
@@ -242,6 +244,11 @@ public class PlayTests
 			TapOn(g, marked, Engine.frameTime);
 			Assert.Equal(TouchController.eState.fatality, TouchController.instance.State);
 			Assert.True(Time.timeScale < 0.2f);
+			if (pauseBeforeSpread)
+			{
+				g.Tap("pause");
+				g.Tap("continue");
+			}
 			Vector2 p = marked.AutoTapPos;
 			g.host.Spread(p.x, p.y);
 			Assert.Equal(GameStats.eKillType.fatality, marked.killType);

@@ -185,7 +185,8 @@ public class BaseScreen : BaseEvent
 		
 		if (TouchController.instance != null) {
 			if (prevTouchControllerState == TouchController.eState.drawSymbol ||
-				prevTouchControllerState == TouchController.eState.attack) {
+				prevTouchControllerState == TouchController.eState.attack ||
+				prevTouchControllerState == TouchController.eState.fatality) {
 			
 				TouchController.instance.SetState(prevTouchControllerState);
 			}
